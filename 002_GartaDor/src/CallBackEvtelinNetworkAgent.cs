@@ -1,0 +1,1334 @@
+using FGGeneral;
+using Lextm.SharpSnmpLib;
+using Lextm.SharpSnmpLib.Messaging;
+using Microsoft.VisualBasic.CompilerServices;
+using NSSnmpInfo;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.ServiceModel;
+using System.Threading;
+
+namespace GartaDor
+{
+    public class CallBackEvtelinNetworkAgent : NSWCF3.Evtelin.Agent.Contracts.ICallBackEvtelinNetworkAgent
+    {
+        /// <summary>
+        /// No state is kept per instance; everything is read from the shared mddefaults and Startup
+        /// objects.
+        /// </summary>
+        public CallBackEvtelinNetworkAgent()
+        {
+        }
+
+        public string NetworkAgentGetNetworkAgentVersion()
+        {
+            try
+            {
+                // Reports the runtime version, not the agent assembly version.
+                return Environment.Version.ToString();
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return "No Information";
+            }
+        }
+
+        /// <summary>
+        /// Always contains a single entry, the current runtime version, and is null only if an
+        /// exception is thrown.
+        /// </summary>
+        public List<string> NetworkAgentgetDotNetVersions()
+        {
+            try
+            {
+                List<string> NetVersions = new List<string>();
+                NetVersions.Add(Environment.Version.ToString());
+                return NetVersions;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Copies the typed list into an ArrayList because SNMPGetArrayToWalkData takes one, and
+        /// makes up to 3 attempts. On an exception it returns the empty list created at the start,
+        /// so callers cannot tell "no values" from "failed".
+        /// </summary>
+        public List<SNMP_Walk_Data> NetworkAgentSNMPgetArray(string IPAddress, List<SNMP_Data_Value> SNMPValues, DeviceCredential Cred, int Timeout)
+        {
+            var Snmp = new NSSnmpInfo.SNMP_Info();
+            var Variables = new ArrayList();
+            var W = new List<SNMP_Walk_Data>();
+            try
+            {
+                var SNMPData = new SNMP_Data();
+                var SW = new Stopwatch();
+
+                foreach (var NextValue in SNMPValues)
+                    Variables.Add(NextValue);
+
+                W = Snmp.SNMPGetArrayToWalkData(IPAddress, Cred.CommunityRead, Cred.ProtocolVersion, Variables, Timeout, 3);
+                return W;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                // The SNMP_Data built here is never returned, so the error text does not reach the
+                // caller.
+                var SNMPData = new SNMP_Data();
+
+                SNMPData.MonitorStatus = false;
+                SNMPData.StatusText = ex1.Message.ToString();
+                ProjectData.ClearProjectError();
+                return W;
+            }
+
+            finally
+            {
+                Snmp = null;
+            }
+        }
+
+        /// <summary>
+        /// Unlike the Get variant above, this returns null on an exception, not an empty list.
+        /// </summary>
+        public List<SNMP_Walk_Data> NetworkAgentSNMPgetnextArray(string IPAddress, List<SNMP_Data_Value> SNMPValues, DeviceCredential Cred, int Timeout)
+        {
+            var Snmp = new NSSnmpInfo.SNMP_Info();
+            var Variables = new ArrayList();
+            var W = new List<SNMP_Walk_Data>();
+            try
+            {
+                var SNMPData = new SNMP_Data();
+
+                foreach (var NextValue in SNMPValues)
+                    Variables.Add(NextValue);
+
+                W = Snmp.SNMPGetNextArrayToWalkData(IPAddress, Cred.CommunityRead, Cred.ProtocolVersion, Variables, Timeout, 3);
+                return W;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                var SNMPData = new SNMP_Data();
+                SNMPData.MonitorStatus = false;
+                SNMPData.StatusText = ex1.Message.ToString();
+                ProjectData.ClearProjectError();
+            }
+
+            finally
+            {
+                Snmp = null;
+            }
+
+            // Reached only after the catch block, because the try block returns on success.
+            return null;
+        }
+
+        public SNMP_Data NetworkAgentSNMPget(string IPAddress, string OID, DeviceCredential Cred, int Timeout)
+        {
+            var NewSNMPValue = new SNMP_Data();
+            try
+            {
+                IList<Variable> Reply;
+                var ObjectId = new List<Variable>();
+                var SW = new Stopwatch();
+                VersionCode Version = default;
+                // Any ProtocolVersion outside 1 to 3 leaves Version at default(VersionCode).
+                switch (Cred.ProtocolVersion)
+                {
+                    case 1:
+                        {
+                            Version = VersionCode.V1;
+                            break;
+                        }
+
+                    case 2:
+                        {
+                            Version = VersionCode.V2;
+                            break;
+                        }
+
+                    case 3:
+                        {
+                            Version = VersionCode.V3;
+                            break;
+                        }
+                }
+
+                int port;
+                if (Cred.Port == 0)
+                    port = 161;
+                else
+                    port = Cred.Port;
+
+                SW.Start();
+                ObjectId.Add(new Variable(new ObjectIdentifier(OID)));
+                Reply = Messenger.Get(Version, new IPEndPoint(System.Net.IPAddress.Parse(IPAddress), port), new OctetString(Cred.CommunityRead), ObjectId, Timeout);
+
+                SW.Stop();
+
+                // Only Reply[0] is read, because a single OID was requested.
+                if (!Information.IsNothing(Reply))
+                {
+                    {
+                        var withBlock1 = Reply[0];
+                        switch (withBlock1.Data.TypeCode)
+                        {
+                            case SnmpType.Counter32:
+                                {
+                                    NewSNMPValue.DataType = "Counter32";
+                                    break;
+                                }
+
+                            case SnmpType.Counter64:
+                                {
+                                    NewSNMPValue.DataType = "Counter64";
+                                    break;
+                                }
+
+                            case SnmpType.OctetString:
+                                {
+                                    NewSNMPValue.DataType = "OctetString";
+                                    break;
+                                }
+
+                            case SnmpType.Gauge32:
+                                {
+                                    NewSNMPValue.DataType = "Gauge32";
+                                    break;
+                                }
+
+                            // Integer32 and INTEGER are the same type, so both are reported as
+                            // "Integer".
+                            case SnmpType.Integer32:
+                                {
+                                    // Integer32, and INTEGER are same type in SNMP terms. Case statements do not allow the same
+                                    // Value twice so here intger is ignored on purpose
+                                    NewSNMPValue.DataType = "Integer";
+                                    break;
+                                }
+
+                            case SnmpType.IPAddress:
+                                {
+                                    NewSNMPValue.DataType = "IPAddress";
+                                    break;
+                                }
+
+                            case SnmpType.TimeTicks:
+                                {
+                                    NewSNMPValue.DataType = "TimeTicks";
+                                    break;
+                                }
+
+                            case SnmpType.NetAddress:
+                                {
+                                    NewSNMPValue.DataType = "NetAddress";
+                                    break;
+                                }
+
+                            case SnmpType.ObjectIdentifier:
+                                {
+                                    NewSNMPValue.DataType = "ObjectIdentifier";
+                                    break;
+                                }
+
+                            case SnmpType.Unknown:
+                                {
+                                    NewSNMPValue.DataType = "Unknown";
+                                    break;
+                                }
+
+                            case SnmpType.NoSuchInstance:
+                                {
+                                    NewSNMPValue.DataType = "NoSuchInstance";
+                                    break;
+                                }
+
+                            case SnmpType.NoSuchObject:
+                                {
+                                    NewSNMPValue.DataType = "NoSuchObject";
+                                    break;
+                                }
+
+                            default:
+                                {
+                                    Debug.WriteLine("Unknown");
+                                    break;
+                                }
+                        }
+
+                        // TimeTicks are stored as a raw uint count of hundredths of a second, not
+                        // as a string. Example: 360000 means one hour. Every other type is stored
+                        // as its string form.
+                        if (withBlock1.Data.TypeCode == SnmpType.TimeTicks)
+                        {
+                            var Ticks = (TimeTicks)withBlock1.Data;
+                            NewSNMPValue.Value = Ticks.ToUInt32();
+                        }
+
+                        else
+                        {
+                            NewSNMPValue.Value = withBlock1.Data.ToString();
+                        }
+                    }
+
+                    NewSNMPValue.Status = true;
+                    NewSNMPValue.OID = OID;
+                    NewSNMPValue.StatusText = "OK";
+                    // Measures only the Get round trip. The cast to int truncates elapsed times
+                    // beyond int.MaxValue milliseconds.
+                    NewSNMPValue.ResponseTime = (int)SW.ElapsedMilliseconds;
+                    return NewSNMPValue;
+                }
+
+                else
+                {
+                    Debug.WriteLine("");
+                    NewSNMPValue.Status = false;
+                    NewSNMPValue.OID = OID;
+                    NewSNMPValue.StatusText = "No data returned";
+                    return NewSNMPValue;
+                }
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                Debug.WriteLine("");
+                NewSNMPValue.Status = false;
+                NewSNMPValue.OID = OID;
+                NewSNMPValue.StatusText = ex1.Message.ToString();
+                ProjectData.ClearProjectError();
+                return NewSNMPValue;
+            }
+        }
+
+        public List<SNMP_Walk_Data> NetworkAgentSNMPWalk(string IPAddress, string OID, DeviceCredential Cred, int Timeout, SNMPWalkMethod Method)
+        {
+            var W = new List<SNMP_Walk_Data>();
+            List<Variable> Result = new List<Variable>();
+            try
+            {
+                Debug.WriteLine(Conversions.ToString(DateTime.Now) + "SNMP_Walk Started");
+
+                VersionCode Version = default(VersionCode);
+
+                // Based onthe Agent supplied Protocol version 1 is 0 in the snmp code so we match here
+                switch (Cred.ProtocolVersion)
+                {
+                    case 1:
+                        {
+                            Version = VersionCode.V1;
+                            break;
+                        }
+
+                    case 2:
+                        {
+                            Version = VersionCode.V2;
+                            break;
+                        }
+
+                    case 3:
+                        {
+                            Version = VersionCode.V3;
+                            break;
+                        }
+                }
+
+                var WalkMethod = WalkMode.Default;
+                switch (Method)
+                {
+                    case SNMPWalkMethod.Default:
+                        {
+                            WalkMethod = WalkMode.Default;
+                            break;
+                        }
+
+                    case SNMPWalkMethod.Subtree:
+                        {
+                            WalkMethod = WalkMode.WithinSubtree;
+                            break;
+                        }
+                }
+
+                int port;
+                // A Port of 0 means no port was set and falls back to the standard SNMP agent port
+                // 161.
+                if (Cred.Port == 0)
+                    port = 161;
+                else
+                    port = Cred.Port;
+
+                var objWalkIdentifier = new ObjectIdentifier(OID);
+                // The version 1 path always uses port 161 and ignores Cred.Port, while the other
+                // versions use the port worked out above.
+                if (Version == VersionCode.V1)
+                {
+                    {
+                        var withBlock = new NSSnmpInfo.SNMP_Info();
+                        if (WalkMethod == WalkMode.Default)
+                            W = withBlock.Walk2(IPAddress, Cred.CommunityRead, OID, Cred.ProtocolVersion, Timeout, 161);
+
+                        else
+                        {
+                            W = withBlock.WalkSubTree2(IPAddress, Cred.CommunityRead, Cred.ProtocolVersion, OID, Timeout, 161);
+                        }
+                    }
+
+                    return W;
+                }
+
+                else
+                {
+                    {
+                        var withBlock1 = new NSSnmpInfo.SNMP_Info();
+                        // Errors raised by SNMP_Info during the walk are sent to the event log
+                        // through CatchError.
+                        withBlock1.ReturnError += CatchError;
+                        if (WalkMethod == WalkMode.Default)
+                        {
+                            mddefaults.DebugEventlog.WriteEntry("SNMP_Walk V2 Starting WalkMode.Default", EventLogEntryType.Information, 503);
+                            W = withBlock1.Walk2(IPAddress, Cred.CommunityRead, OID, Cred.ProtocolVersion, Timeout, port);
+                            mddefaults.DebugEventlog.WriteEntry("SNMP_Walk V2 Ended WalkMode.Default", EventLogEntryType.Information, 503);
+                        }
+
+                        else
+                        {
+                            mddefaults.DebugEventlog.WriteEntry("SNMP_Walk V2 Starting WalkMode.Subtree", EventLogEntryType.Information, 503);
+                            W = withBlock1.WalkSubTree2(IPAddress, Cred.CommunityRead, Cred.ProtocolVersion, OID, Timeout, port);
+                        }
+                    }
+
+                    Debug.WriteLine("");
+                    // The walk result is written under AgentPath before returning, with the OLE
+                    // Automation date as the file suffix. Two walks in the same instant would
+                    // share a file name.
+                    if (!Information.IsNothing(W))
+                    {
+                        Startup.SaveSNMPWalk((Startup.AgentPath + ("\\SNMPWalk_" + DateTime.Now.ToOADate().ToString())), W);
+                        mddefaults.DebugEventlog.WriteEntry("SNMP_Walk ended Successfully, returned variables " + Conversions.ToString(W.Count), EventLogEntryType.Information, 503);
+                    }
+
+                    else
+                        mddefaults.DebugEventlog.WriteEntry("SNMP_Walk ended but with no variables", EventLogEntryType.Error, 501);
+
+                    return W;
+                }
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                Debug.WriteLine("");
+                mddefaults.DebugEventlog.WriteEntry("SNMP_Walk ended with error" + ex1.Message.ToString(), EventLogEntryType.Error, 501);
+                Debug.WriteLine(Conversions.ToString(DateTime.Now) + "SNMP_Walk ended with error");
+                ProjectData.ClearProjectError();
+                return W;
+            }
+            finally
+            {
+                Result = null;
+            }
+        }
+
+        private void CatchError(string SubRoutine, string Message)
+        {
+            try
+            {
+                mddefaults.DebugEventlog.WriteEntry(SubRoutine + " " + Message, EventLogEntryType.Error, 501);
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                mddefaults.DebugEventlog.WriteEntry("Error in CatchError " + ex1.Message.ToString(), EventLogEntryType.Error, 501);
+                ProjectData.ClearProjectError();
+            }
+        }
+
+        /// <summary>
+        /// The port is always 161. Version 1 uses GetNext walks and the other versions use GetBulk
+        /// with 10 repetitions. Errors return the rows collected so far.
+        /// </summary>
+        public List<SNMP_Walk_Data> SNMP_walk1(string IPAddress, string OID, string ReadCommunity, int Version, int Timeout, SNMPWalkMethod Method)
+        {
+            var W = new List<SNMP_Walk_Data>();
+            try
+            {
+                Debug.WriteLine(Conversions.ToString(DateTime.Now) + "SNMP_Walk Started");
+
+                var Result = new List<Variable>();
+                VersionCode snmpVersion = default(VersionCode);
+
+                // Based onthe Agent supplied Protocol version 1 is 0 in the snmp code so we match here
+                switch (Version)
+                {
+                    case 1:
+                        {
+                            snmpVersion = VersionCode.V1;
+                            break;
+                        }
+
+                    case 2:
+                        {
+                            snmpVersion = VersionCode.V2;
+                            break;
+                        }
+
+                    case 3:
+                        {
+                            snmpVersion = VersionCode.V3;
+                            break;
+                        }
+                }
+
+                var SnmpWalkMethod = WalkMode.Default;
+                switch (Method)
+                {
+                    case SNMPWalkMethod.Default:
+                        {
+                            SnmpWalkMethod = WalkMode.Default;
+                            break;
+                        }
+
+                    case SNMPWalkMethod.Subtree:
+                        {
+                            SnmpWalkMethod = WalkMode.WithinSubtree;
+                            break;
+                        }
+                }
+
+                int Total;
+                var objWalkIdentifier = new ObjectIdentifier(OID);
+                if (snmpVersion == VersionCode.V1)
+                    Total = Messenger.Walk(snmpVersion, new IPEndPoint(System.Net.IPAddress.Parse(IPAddress), 161), new OctetString(ReadCommunity), objWalkIdentifier, Result, Timeout, SnmpWalkMethod);
+
+                else
+                {
+                    Total = Messenger.BulkWalk(snmpVersion, new IPEndPoint(System.Net.IPAddress.Parse(IPAddress), 161), new OctetString(ReadCommunity), objWalkIdentifier, Result, Timeout, 10, SnmpWalkMethod, null, null);
+                }
+
+                if (!Information.IsNothing(Result))
+                {
+                    foreach (var NextData in Result)
+                    {
+                        var SNMPData = new SNMP_Walk_Data();
+                        {
+                            var withBlock2 = NextData;
+                            switch (withBlock2.Data.TypeCode)
+                            {
+                                case SnmpType.Counter32:
+                                    {
+                                        SNMPData.DataType = "Counter32";
+                                        break;
+                                    }
+
+                                case SnmpType.Counter64:
+                                    {
+                                        SNMPData.DataType = "Counter64";
+                                        break;
+                                    }
+
+                                case SnmpType.OctetString:
+                                    {
+                                        SNMPData.DataType = "OctetString";
+                                        break;
+                                    }
+
+                                case SnmpType.Gauge32:
+                                    {
+                                        SNMPData.DataType = "Gauge32";
+                                        break;
+                                    }
+
+                                case SnmpType.Integer32:
+                                    {
+                                        // Integer32, and INTEGER are same type in SNMP terms. Case statements do not allow the same
+                                        // Value twice so here intger is ignored on purpose
+                                        SNMPData.DataType = "Integer";
+                                        break;
+                                    }
+
+                                case SnmpType.IPAddress:
+                                    {
+                                        SNMPData.DataType = "IPAddress";
+                                        break;
+                                    }
+
+                                case SnmpType.TimeTicks:
+                                    {
+                                        SNMPData.DataType = "TimeTicks";
+                                        break;
+                                    }
+
+                                case SnmpType.NetAddress:
+                                    {
+                                        SNMPData.DataType = "NetAddress";
+                                        break;
+                                    }
+
+                                case SnmpType.ObjectIdentifier:
+                                    {
+                                        SNMPData.DataType = "ObjectIdentifier";
+                                        break;
+                                    }
+
+                                case SnmpType.Unknown:
+                                    {
+                                        SNMPData.DataType = "Unknown";
+                                        break;
+                                    }
+
+                                case SnmpType.NoSuchInstance:
+                                    {
+                                        SNMPData.DataType = "NoSuchInstance";
+                                        break;
+                                    }
+
+                                case SnmpType.NoSuchObject:
+                                    {
+                                        SNMPData.DataType = "NoSuchObject";
+                                        break;
+                                    }
+
+                                default:
+                                    {
+                                        Debug.WriteLine("");
+                                        break;
+                                    }
+                            }
+
+                            SNMPData.OID = withBlock2.Id.ToString();
+                            SNMPData.Value = withBlock2.Data.ToString();
+                            // For OctetString values, Raw keeps the exact bytes, because ToString
+                            // may not show binary values such as MAC addresses faithfully.
+                            if (withBlock2.Data.TypeCode == SnmpType.OctetString)
+                            {
+                                var OS = (Lextm.SharpSnmpLib.OctetString)withBlock2.Data;
+                                SNMPData.Raw = (byte[])OS.GetRaw();
+                            }
+
+                            // For TimeTicks, the display value is replaced with the raw tick count
+                            // as a string.
+                            if (withBlock2.Data.TypeCode == SnmpType.TimeTicks)
+                            {
+                                var Ticks = (TimeTicks)withBlock2.Data;
+                                uint T = Ticks.ToUInt32();
+                                SNMPData.Value = T.ToString();
+                            }
+                        }
+
+                        W.Add(SNMPData);
+                    }
+                }
+
+                Debug.WriteLine(Conversions.ToString(DateTime.Now) + "SNMP_Walk ended");
+
+                return W;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                Debug.WriteLine("");
+                Debug.WriteLine(Conversions.ToString(DateTime.Now) + "SNMP_Walk ended with error");
+                ProjectData.ClearProjectError();
+                return W;
+            }
+        }
+
+        /// <summary>
+        /// Sets each value in order with its own request and returns only the result of the last
+        /// one. Earlier failures are hidden unless an exception is thrown. An empty list returns an
+        /// empty SNMP_Data.
+        /// </summary>
+        public SNMP_Data NetworkAgentSNMPset(string IPAddress, List<SNMP_Data_Value> SNMPValues, DeviceCredential Cred, int Timeout)
+        {
+            var S = new SNMP_Data();
+            try
+            {
+                var OurSNMP = new NSSnmpInfo.SNMP_Info();
+                foreach (var NextValue in SNMPValues)
+                    S = OurSNMP.SNMPSet(IPAddress, Cred.CommunityWrite, Cred.ProtocolVersion, NextValue.OID, NextValue.Value, NextValue.Datatype);
+                return S;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                Debug.WriteLine("Error in SNMPSet " + ex1.Message);
+                S.Status = false;
+                S.StatusText = ex1.Message;
+                ProjectData.ClearProjectError();
+                return S;
+            }
+        }
+
+        public NetworkAgentConfigurationClass NetworkAgentGetNetworkAgentConfiguration()
+        {
+            try
+            {
+                return mddefaults.AgentConfiguration;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return null;
+            }
+        }
+
+        public bool NetworkAgentSetNetworkAgentID(string NetworkAgentID)
+        {
+            try
+            {
+                // A null ID is rejected without a save. An empty string is accepted. The function
+                // returns true only if the save succeeds, but the ID stays set in memory even if
+                // saving fails.
+                if (!Information.IsNothing(NetworkAgentID))
+                {
+                    mddefaults.AgentConfiguration.NetworkAgentID = NetworkAgentID;
+                    if (Startup.SaveConfiguration())
+                    {
+                        return true;
+                    }
+                }
+
+                return false;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return false;
+            }
+
+            finally
+            {
+            }
+        }
+
+        public SNMP_Data NetworkAgentAvailabilityPing(string IPAddress, int Timeout, int Retries)
+        {
+            try
+            {
+                // Timeout is passed through unchanged, but Retries is not used. The value 128 goes
+                // in the parameter position that matches the TTL parameter of PingWithOptions.
+                return NetworkFunctions.PingReachability(IPAddress, Timeout, 128);
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// An MTUSize of 0 is passed through unchanged; how it is handled is decided in
+        /// NetworkFunctions.
+        /// </summary>
+        public PingReplyStatus NetworkAgentPingWithOptions(string IPAddress, int Timeout, int TTL = 128, bool DontFragment = false, int MTUSize = 0)
+        {
+            try
+            {
+                return NetworkFunctions.PingWithOptions(IPAddress, Timeout, TTL, DontFragment, MTUSize);
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return null;
+            }
+        }
+
+        public string NetworkAgentGetDNSName(string IPAddress)
+        {
+            try
+            {
+                return NetworkFunctions.GetDNSNAme(IPAddress);
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return "";
+            }
+        }
+
+        public string NetworkAgentGetIPaddressFromDNS(string DNSName)
+        {
+            try
+            {
+                return NetworkFunctions.GetIPaddressFromDNS(DNSName);
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return "";
+            }
+        }
+
+        public PingReplyStatus NetworkAgentPingArp(string IPAddress)
+        {
+            try
+            {
+                return NetworkFunctions.PingArp(IPAddress);
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return null;
+            }
+        }
+
+        public PingReplyStatus NetworkAgentPing(string IPAddress, int Timeout)
+        {
+            try
+            {
+                return NetworkFunctions.PingDevice(IPAddress, Timeout);
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Results are capped at 500 entries per query. Credentials come only from Cred.
+        /// </summary>
+        public LDAPResults NetworkAgentLdapQuery(string Hostname, int Timeout, DeviceCredential Cred, string Query = "", string BaseDN = "", List<string> PropertiesToLoad = null)
+        {
+            try
+            {
+                string AccountName = "";
+                string AccountPassword = "";
+
+                var NewResults = LDAP.LDAPQuery(Hostname, Cred, Timeout, BaseDN, Query, PropertiesToLoad, 500);
+                return NewResults;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return null;
+            }
+        }
+
+        public void NetworkAgentDisconnect()
+        {
+            try
+            {
+                // The factory is closed only if it is open. If the graceful Close throws, it is
+                // aborted so the channel does not stay half-closed.
+                if (wcfNetworkAgentClient.factory.State == CommunicationState.Opened)
+                {
+                    Debug.WriteLine("NetworkAgentDisconnect");
+                    try
+                    {
+                        wcfNetworkAgentClient.factory.Close();
+                    }
+
+                    catch (Exception ex)
+                    {
+                        ProjectData.SetProjectError(ex);
+                        var ex1 = ex;
+                        wcfNetworkAgentClient.factory.Abort();
+                        ProjectData.ClearProjectError();
+                    }
+                }
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                Debug.WriteLine("");
+                wcfNetworkAgentClient.factory.Abort();
+                ProjectData.ClearProjectError();
+            }
+        }
+
+        public SNMP_Walk_Data ConvertVariableToSNMPWalkData(Variable Var)
+        {
+            var SNMPData = new SNMP_Walk_Data();
+            try
+            {
+                // A null Var skips the block and falls through to the final return null.
+                if (!Information.IsNothing(Var))
+                {
+                    {
+                        var withBlock = Var;
+                        switch (withBlock.Data.TypeCode)
+                        {
+                            case SnmpType.Counter32:
+                                {
+                                    SNMPData.DataType = "Counter32";
+                                    break;
+                                }
+
+                            case SnmpType.Counter64:
+                                {
+                                    SNMPData.DataType = "Counter64";
+                                    break;
+                                }
+
+                            case SnmpType.OctetString:
+                                {
+                                    SNMPData.DataType = "OctetString";
+                                    break;
+                                }
+
+                            case SnmpType.Gauge32:
+                                {
+                                    SNMPData.DataType = "Gauge32";
+                                    break;
+                                }
+
+                            case SnmpType.Integer32:
+                                {
+                                    // Integer32, and INTEGER are same type in SNMP terms. Case statements do not allow the same
+                                    // Value twice so here intger is ignored on purpose
+                                    SNMPData.DataType = "Integer";
+                                    break;
+                                }
+
+                            case SnmpType.IPAddress:
+                                {
+                                    SNMPData.DataType = "IPAddress";
+                                    break;
+                                }
+
+                            case SnmpType.TimeTicks:
+                                {
+                                    SNMPData.DataType = "TimeTicks";
+                                    break;
+                                }
+
+                            case SnmpType.NetAddress:
+                                {
+                                    SNMPData.DataType = "NetAddress";
+                                    break;
+                                }
+
+                            case SnmpType.ObjectIdentifier:
+                                {
+                                    SNMPData.DataType = "ObjectIdentifier";
+                                    break;
+                                }
+
+                            case SnmpType.Unknown:
+                                {
+                                    SNMPData.DataType = "Unknown";
+                                    break;
+                                }
+
+                            case SnmpType.NoSuchInstance:
+                                {
+                                    SNMPData.DataType = "NoSuchInstance";
+                                    break;
+                                }
+
+                            case SnmpType.NoSuchObject:
+                                {
+                                    SNMPData.DataType = "NoSuchObject";
+                                    break;
+                                }
+
+                            default:
+                                {
+                                    Debug.WriteLine("Unknown");
+                                    break;
+                                }
+                        }
+
+                        if (withBlock.Data.TypeCode == SnmpType.TimeTicks)
+                        {
+                            var Ticks = (TimeTicks)withBlock.Data;
+                            SNMPData.Value = Ticks.ToUInt32();
+                        }
+
+                        else
+                        {
+                            SNMPData.Value = withBlock.Data.ToString();
+                        }
+
+                        // Raw comes from the full BER encoding with its two-byte header removed,
+                        // unlike the walk code above, which reads the OctetString bytes directly.
+                        SNMPData.OID = withBlock.Id.ToString();
+                        // always ignore the first two bytes
+                        SNMPData.Raw = SNMPDataToRaw(withBlock.Data.ToBytes());
+                    }
+
+                    return SNMPData;
+                }
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                mddefaults.DebugEventlog.WriteEntry("ConvertVariableToSNMPWalkData error" + ex1.Message.ToString(), EventLogEntryType.Error, 601);
+                ProjectData.ClearProjectError();
+                return null;
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Returns the input without its first two bytes. This assumes a one-byte length field, so
+        /// a value whose encoded length takes more than one byte keeps some length bytes at the
+        /// front.
+        /// </summary>
+        public byte[] SNMPDataToRaw(byte[] SNMPRawData)
+        {
+            try
+            {
+                var Temp = new List<byte>();
+                if (!Information.IsNothing(SNMPRawData))
+                {
+                    // Values of two bytes or fewer give null rather than an empty array, so
+                    // callers must handle a null Raw even when the SNMP value was read.
+                    if (SNMPRawData.Length > 2)
+                    {
+                        int msg1 = SNMPRawData.Length - 1;
+                        // Copies from index 2 to the end, dropping the first two bytes (the tag
+                        // and a single length byte). Example: 6 input bytes give 4 output bytes,
+                        // input[2] through input[5].
+                        for (int i = 2, loopTo = msg1; i <= loopTo; i++)
+                            Temp.Add(SNMPRawData[i]);
+                        return Temp.ToArray();
+                    }
+
+                    else
+                        return null;
+                }
+
+                else
+                    return null;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return null;
+            }
+        }
+
+        public List<SyslogBindingInfo> NetworkAgentGetSyslogServerBindingsAsList()
+        {
+            var L = new List<SyslogBindingInfo>();
+            try
+            {
+                foreach (var NextServer in Startup.SysLogList)
+                {
+                    var B = new SyslogBindingInfo();
+                    B.PortBinding = NextServer.SyslogPort;
+                    // The address is sent as a string because the contract type carries IPBinding
+                    // as text. The same form is used to match bindings when one is removed.
+                    B.IPBinding = NextServer.BindingAddress.ToString();
+                    B.UUID = NextServer.UUID;
+                    B.State = NextServer.SyslogStatus();
+                    L.Add(B);
+                }
+
+                return L;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return L;
+            }
+        }
+
+        public bool NetworkAgentAddSyslogServerBinding(SyslogBinding Binding)
+        {
+            try
+            {
+                // A duplicate means the same IP string (compared as text, case-sensitive) and an
+                // equal port. The same address written two different ways counts as two separate
+                // bindings.
+                var Bindings = from b in mddefaults.AgentConfiguration.SyslogServerBinding
+                               where Conversions.ToBoolean(Operators.AndObject(Operators.CompareString(b.IPBinding, Binding.IPBinding, false) == 0, Operators.ConditionalCompareObjectEqual(b.PortBinding, Binding.PortBinding, false)))
+                               select b;
+                var Result = Bindings.Select(b => b).FirstOrDefault();
+                if (Information.IsNothing(Result))
+                {
+                    // The binding is added to the configuration before the listener starts, so a
+                    // start failure still leaves it configured and saved by the finally block.
+                    mddefaults.AgentConfiguration.SyslogServerBinding.Add(Binding);
+                    bool returnValue = Startup.AddAsyncServerToSyslogList(Binding);
+                    return returnValue;
+                }
+
+                else
+                    return false;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return false;
+            }
+
+            finally
+            {
+                // Saves even when a duplicate was refused or an exception was thrown, so a binding
+                // added to the configuration is kept even if starting its listener failed.
+                Startup.SaveConfiguration();
+            }
+        }
+
+        public bool NetworkAgentRemoveSyslogServerBinding(string BindingUUID)
+        {
+            var SysLogServerBinding = new SyslogBinding();
+            try
+            {
+                var FoundSyslogServers = from s in Startup.SysLogList
+                                         where Conversions.ToBoolean(Operators.CompareString(s.UUID, BindingUUID, false) == 0)
+                                         select s;
+                var FoundSyslogServer = FoundSyslogServers.Select(s => s).FirstOrDefault();
+                // FoundSyslogServer is read here before the null check below, so an unknown UUID
+                // throws and lands in the catch, which returns false. The null check that follows
+                // only matters once the lookup has matched.
+                SysLogServerBinding.IPBinding = FoundSyslogServer.BindingAddress.ToString();
+                SysLogServerBinding.PortBinding = FoundSyslogServer.SyslogPort;
+                // The configured bindings are matched by IP and port, not by UUID, so every
+                // configured entry with the same IP and port is removed, not only the one tied to
+                // this listener.
+                lock (mddefaults.AgentConfiguration.SyslogServerBinding)
+                {
+                    mddefaults.AgentConfiguration.SyslogServerBinding.RemoveAll(b => Conversions.ToBoolean(Operators.AndObject(Operators.CompareString(b.IPBinding, SysLogServerBinding.IPBinding, false) == 0, Operators.ConditionalCompareObjectEqual(b.PortBinding, SysLogServerBinding.PortBinding, false))));
+                }
+
+                if (!Information.IsNothing(FoundSyslogServer))
+                {
+                    // The listener is dropped from SysLogList only if it stops cleanly. If
+                    // StopSyslogServer returns false, the listener stays in the list but its
+                    // binding is already gone from the configuration, and the method still returns
+                    // true.
+                    if (FoundSyslogServer.StopSyslogServer())
+                        Startup.SysLogList.RemoveAll(s => Conversions.ToBoolean(Operators.CompareString(s.UUID, BindingUUID, false) == 0));
+                }
+
+                return true;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return false;
+            }
+
+            finally
+            {
+                // Runs on every path, including failures, so any part of the removal already
+                // applied to the configuration is saved to disk.
+                Startup.SaveConfiguration();
+            }
+        }
+
+        public bool NetworkAgentStopSyslogServerBinding(string SyslogUUID)
+        {
+            try
+            {
+                var FoundSyslogServers = from s in Startup.SysLogList
+                                         where Conversions.ToBoolean(Operators.CompareString(s.UUID, SyslogUUID, false) == 0)
+                                         select s;
+                // Looks up by UUID. An unknown UUID returns false without throwing.
+                var FoundSyslogServer = FoundSyslogServers.Select(s => s).FirstOrDefault();
+                if (!Information.IsNothing(FoundSyslogServer))
+                {
+                    return FoundSyslogServer.StopSyslogServer();
+                }
+
+                else
+                    return false;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return false;
+            }
+        }
+
+        public bool NetworkAgentStartSyslogServerBinding(string SyslogUUID)
+        {
+            try
+            {
+                var FoundSyslogServers = from s in Startup.SysLogList
+                                         where Conversions.ToBoolean(Operators.CompareString(s.UUID, SyslogUUID, false) == 0)
+                                         select s;
+                var FoundSyslogServer = FoundSyslogServers.Select(s => s).FirstOrDefault();
+                if (!Information.IsNothing(FoundSyslogServer))
+                {
+                    // The listener's own Start result is returned. The configuration is not saved
+                    // here, so starting and stopping do not persist across restarts.
+                    return FoundSyslogServer.Start();
+                }
+
+                else
+                    return false;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return false;
+            }
+        }
+
+        public bool NetworkAgentAddSyslogLogConfiguration(SyslogLogConfiguration Logconf)
+        {
+            try
+            {
+                // The lock covers both the duplicate check and the Add, so two callers cannot both
+                // add the same IPAddress. Only code that also locks LogConfList is kept out.
+                lock (Startup.LogConfList)
+                {
+                    // One log configuration per device IPAddress; the comparison is case-sensitive
+                    // string equality.
+                    var LogConf = from l in Startup.LogConfList
+                                  where Conversions.ToBoolean(Operators.CompareString(l.IPAddress, Logconf.IPAddress, false) == 0)
+                                  select l;
+                    var Result = LogConf.Select(l => l).FirstOrDefault();
+                    if (Information.IsNothing(Result))
+                    {
+                        Startup.LogConfList.Add(Logconf);
+                        return true;
+                    }
+
+                    else
+                        return false;
+                }
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return false;
+            }
+
+            finally
+            {
+                // Saves on every outcome, including a refused duplicate, which triggers a save of
+                // an unchanged configuration.
+                Startup.SaveConfiguration();
+            }
+        }
+
+        public bool NetworkAgentRemoveSyslogLogConfiguration(SyslogLogConfiguration Logconf)
+        {
+            try
+            {
+                if (!Information.IsNothing(Logconf))
+                {
+                    lock (Startup.LogConfList)
+                    {
+                        // Removes every entry with a matching IPAddress and returns true even if
+                        // nothing matched.
+                        Startup.LogConfList.RemoveAll(l => Conversions.ToBoolean(Operators.CompareString(l.IPAddress, Logconf.IPAddress, false) == 0));
+                        return true;
+                    }
+                }
+
+                return false;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return false;
+            }
+
+            finally
+            {
+                // Saves even when Logconf is null and nothing changed.
+                Startup.SaveConfiguration();
+            }
+        }
+
+        public List<SyslogLogConfiguration> NetworkAgentGetSyslogLogConfigurationsAsList()
+        {
+            try
+            {
+                // Returns the live shared list, not a copy. A caller that changes it does so
+                // without taking the lock used by the add and remove methods.
+                return Startup.LogConfList;
+            }
+
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                var ex1 = ex;
+                ProjectData.ClearProjectError();
+                return null;
+            }
+        }
+    }
+}
