@@ -1,0 +1,102 @@
+// Stand-in for System.DirectoryServices.Protocols (LdapConnection, LdapDirectoryIdentifier, LdapSessionOptions,
+// VerifyServerCertificateCallback, AuthType), which Mono does not implement; the work is done by Mono's
+// Novell.Directory.Ldap client. Only the members LDAP.cs calls.
+using System;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
+using Nov = Novell.Directory.Ldap;
+
+namespace System.DirectoryServices.Protocols
+{
+	public enum AuthType
+	{
+		Basic
+	}
+
+	public delegate bool VerifyServerCertificateCallback(LdapConnection connection, X509Certificate certificate);
+
+	public class LdapDirectoryIdentifier
+	{
+		internal string Server;
+		internal int Port;
+
+		public LdapDirectoryIdentifier(string server, int portNumber)
+		{
+			Server = server;
+			Port = portNumber;
+		}
+	}
+
+	public class LdapSessionOptions
+	{
+		public int ProtocolVersion { get; set; } = 3;
+		public bool SecureSocketLayer { get; set; }
+		public VerifyServerCertificateCallback VerifyServerCertificate { get; set; }
+	}
+
+	public class LdapConnection : IDisposable
+	{
+		private LdapDirectoryIdentifier mIdentifier;
+		private NetworkCredential mCredential;
+		private Nov.LdapConnection mConnection = new Nov.LdapConnection();
+
+		public LdapSessionOptions SessionOptions { get; } = new LdapSessionOptions();
+		public TimeSpan Timeout { get; set; }
+		public AuthType AuthType { get; set; }
+
+		public LdapConnection(LdapDirectoryIdentifier identifier, NetworkCredential credential)
+		{
+			mIdentifier = identifier;
+			mCredential = credential;
+		}
+
+		// Connects (LDAPS when asked), then makes a simple bind as Domain\User, or as the user name when there is no domain.
+		public void Bind()
+		{
+			mConnection.SecureSocketLayer = SessionOptions.SecureSocketLayer;
+			if (SessionOptions.VerifyServerCertificate != null)
+			{
+				mConnection.UserDefinedServerCertValidationDelegate += (cert, errors) => SessionOptions.VerifyServerCertificate(this, cert);
+			}
+			var connect = Task.Run(() => mConnection.Connect(mIdentifier.Server, mIdentifier.Port));
+			if (!connect.Wait(Timeout == TimeSpan.Zero ? TimeSpan.FromMilliseconds(-1) : Timeout))
+			{
+				throw new TimeoutException("LDAP server " + mIdentifier.Server + ":" + mIdentifier.Port + " did not answer in time");
+			}
+			string user = string.IsNullOrEmpty(mCredential.Domain) ? mCredential.UserName : mCredential.Domain + "\\" + mCredential.UserName;
+			var cons = new Nov.LdapConstraints();
+			cons.TimeLimit = (int)Timeout.TotalMilliseconds;
+			mConnection.Bind(SessionOptions.ProtocolVersion, user, mCredential.Password, cons);
+		}
+
+		public SearchResponse SendRequest(SearchRequest request)
+		{
+			var cons = new Nov.LdapSearchConstraints();
+			cons.TimeLimit = (int)Timeout.TotalMilliseconds;
+			cons.MaxResults = request.SizeLimit;
+			var results = mConnection.Search(request.DistinguishedName, (int)request.Scope, request.Filter, request.Attributes, false, cons);
+			var response = new SearchResponse();
+			while (results.hasMore())
+			{
+				try
+				{
+					response.Entries.Add(new SearchResultEntry(results.next()));
+				}
+				catch (Nov.LdapReferralException)
+				{
+					// A search reference (a part of the tree held elsewhere) is no entry.
+				}
+			}
+			return response;
+		}
+
+		public void Dispose()
+		{
+			if (mConnection.Connected)
+			{
+				mConnection.Disconnect();
+			}
+		}
+	}
+}
