@@ -1,6 +1,7 @@
 using FGGeneral;
 using Lextm.SharpSnmpLib;
 using Lextm.SharpSnmpLib.Messaging;
+using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using NSSnmpInfo;
 using System;

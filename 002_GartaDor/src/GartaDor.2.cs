@@ -81,7 +81,7 @@ namespace GartaDor
         /// <summary>
         /// Interactive runs handle -i and -u case-insensitively, and any other argument only prints
         /// usage. With no argument, usage is printed and the worker then runs on the console
-        /// thread. Non-interactive runs start the worker directly.
+        /// thread. Non-interactive runs hand the service to the service manager, which calls OnStart.
         /// </summary>
         [MTAThread]
         [System.Diagnostics.DebuggerNonUserCode()]
@@ -147,7 +147,7 @@ namespace GartaDor
                 }
                 else
                 {
-                    Startup.StartGartaDorWorkerThread();
+                    ServiceBase.Run(new GartaDor());
                 }
             }
             catch (Exception e)

@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 
-namespace GartaDor
+namespace FGGeneral
 {
 	
 

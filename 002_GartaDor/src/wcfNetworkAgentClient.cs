@@ -44,9 +44,13 @@ namespace GartaDor
                 epAddress = new EndpointAddress("net.tcp://" + Server + ":" + ServerPort + "/NetworkAgentService");
                 conText = new InstanceContext(new CallBackEvtelinNetworkAgent());
                 {
-                    newBinding.ReliableSession.Enabled = true;
-                    newBinding.ReliableSession.Ordered = true;
-                    newBinding.ReliableSession.InactivityTimeout = new TimeSpan(0, 10, 0);
+                    // Mono's NetTcpBinding has no reliable sessions (ReliableSession is null there).
+                    if (newBinding.ReliableSession != null)
+                    {
+                        newBinding.ReliableSession.Enabled = true;
+                        newBinding.ReliableSession.Ordered = true;
+                        newBinding.ReliableSession.InactivityTimeout = new TimeSpan(0, 10, 0);
+                    }
                     newBinding.MaxBufferPoolSize = int.MaxValue;
                     newBinding.MaxReceivedMessageSize = int.MaxValue;
                     newBinding.MaxBufferSize = int.MaxValue;
@@ -58,6 +62,9 @@ namespace GartaDor
                     newBinding.TransferMode = TransferMode.Buffered;
                 }
                 factory = new DuplexChannelFactory<IEvtelinNetworkAgent>(conText, newBinding, epAddress);
+                // Under Mono a callback behaviour on the client endpoint makes CreateChannel throw
+                // NotImplementedException, so it is added only on .NET Framework.
+                if (Type.GetType("Mono.Runtime") == null)
                 {
                     CallbackBehaviorAttribute cba = new CallbackBehaviorAttribute();
                     cba.ConcurrencyMode = ConcurrencyMode.Multiple;
