@@ -19,10 +19,6 @@ namespace GartaDor.Tests
             Ip("netns add gdprobe0", "link add gdp0 type veth peer name gdp1 netns gdprobe0", "addr add 10.213.0.1/24 dev gdp0", "link set gdp0 up",
                 "-n gdprobe0 link set gdp1 address aa:bb:cc:dd:ee:01", "-n gdprobe0 addr add 10.213.0.2/24 dev gdp1", "-n gdprobe0 link set gdp1 up",
                 "netns exec gdprobe0 sysctl -qw net.ipv4.icmp_echo_ignore_all=1");
-            // xunit runs a shadow copy of GartaDor.exe; SendARP's library has to sit beside it too.
-            string shadow = Path.GetDirectoryName(typeof(CallBackEvtelinNetworkAgent).Assembly.Location);
-            if (!File.Exists(Path.Combine(shadow, "libiphlpapi.so")))
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libiphlpapi.so"), Path.Combine(shadow, "libiphlpapi.so"));
         }
 
         private static void Ip(params string[] commands)
