@@ -26,19 +26,20 @@ namespace GartaDor
         private string _ConnectionString;
 
         /// <summary>
-        /// The connection string and database name are fixed here, so the constructor arguments do
-        /// not affect which server or database is used. Construction failures are only written to
+        /// Server and database come from the MongoDBConnectionString setting (the database is the
+        /// connection string's path), so the constructor arguments do not affect which server or
+        /// database is used. Construction failures, an empty setting included, are only written to
         /// debug output, which leaves the collection fields null. InsertSyslog checks those fields
         /// before use.
         /// </summary>
         public MongoDB_COntext(string Server, string Username, string Password, string Database)
         {
-            _ConnectionString = "mongodb://10.1.101.223:27017";
+            _ConnectionString = System.Configuration.ConfigurationManager.AppSettings["MongoDBConnectionString"];
 
             try
             {
                 _MongoClient = new MongoClient(_ConnectionString);
-                _MongoDatabase = _MongoClient.GetDatabase("testdatabase");
+                _MongoDatabase = _MongoClient.GetDatabase(MongoUrl.Create(_ConnectionString).DatabaseName);
 
                 _syslogCollection = _MongoDatabase.GetCollection<BsonDocument>("syslog");
                 _FirepowerCollection = _MongoDatabase.GetCollection<BsonDocument>("Firepower");
@@ -264,7 +265,7 @@ namespace GartaDor
                                     EventDoc.Add("WebApplication", evt.Replace("WebApplication: ", ""));
                                     break;
                                 case "UserAgent:":
-                                    EventDoc.Add("UserAgent", evt.Remove(0, 12));
+                                    EventDoc.Add("UserAgent", evt.Remove(0, 11));
                                     break;
                                 case "DNSQuery:":
                                     EventDoc.Add("DNSQuery", tmpEventString[1]);

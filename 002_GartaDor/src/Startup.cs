@@ -79,6 +79,7 @@ namespace GartaDor
                                     LogPath = mddefaults.AgentConfiguration.LogPath;
                                     if (Directory.Exists(LogPath))
                                         Logger = new FGGeneral.LogfileLogging(LogFileType.SYSLOG, "Syslog", 5000);
+                                    Mongo = new MongoDB_COntext("", "", "", "");
                                     foreach (var singleBinding in mddefaults.AgentConfiguration.SyslogServerBinding)
                                     {
                                         AddAsyncServerToSyslogList(singleBinding);
@@ -202,6 +203,7 @@ namespace GartaDor
 
                 if (!Information.IsNothing(SyslogData))
                 {
+                    Mongo?.InsertSyslog(SyslogData);
                     var firstConf = (from f in LogConfList where f.IPAddress == SyslogData.IPAddress select f).FirstOrDefault();
 
 
