@@ -12,7 +12,7 @@ namespace Lextm.SharpSnmpLib
     public enum VersionCode { V1 = 0, V2 = 1, V3 = 3 }
 
     // Values are the BER tags of the types.
-    public enum SnmpType { Integer32 = 2, OctetString = 4, Null = 5, ObjectIdentifier = 6, IPAddress = 0x40, Counter32 = 0x41, Gauge32 = 0x42, TimeTicks = 0x43, NetAddress = 0x45, Counter64 = 0x46, NoSuchObject = 0x80, NoSuchInstance = 0x81, EndOfMibView = 0x82, Unknown = 0xFFFF }
+    public enum SnmpType { Integer32 = 2, OctetString = 4, ObjectIdentifier = 6, IPAddress = 0x40, Counter32 = 0x41, Gauge32 = 0x42, TimeTicks = 0x43, NetAddress = 0x45, Counter64 = 0x46, NoSuchObject = 0x80, NoSuchInstance = 0x81, EndOfMibView = 0x82, Unknown = 0xFFFF }
 
     public interface ISnmpData
     {
