@@ -119,7 +119,6 @@ public class AsyncServer{
                     // Set before closing, so the callback that fails when the socket closes sees
                     // the cancel and does not post another receive.
                     _SocketCanceled = true;
-                    _ServerSocket.Shutdown(SocketShutdown.Both);
                     _ServerSocket.Close();
                     _ServerSocket.Dispose();
                     return true;

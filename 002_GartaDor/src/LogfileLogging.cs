@@ -553,7 +553,7 @@ public class LogfileLogging
 				{
 					// Held across the whole drain-and-write pass and released before the sleep, so
 					// another thread entering on logFileThreadStart waits for a pass to finish. If
-					// an exception leaves the loop, the finally block calls Exit again.
+					// an exception or an abort leaves the loop, the finally block exits it if held.
 					System.Threading.Monitor.Enter(logFileThreadStart);
 					//lock the queue to make sure it is not destroyed
 					lock (LogQueue.SyncRoot)
@@ -752,7 +752,7 @@ public class LogfileLogging
 					FileTimer.Change(5000, 5000);
 					System.Diagnostics.Debug.WriteLine("Starting FileTimer Again - " + mLogString);
 				}
-				System.Threading.Monitor.Exit(logFileThreadStart);
+				if (System.Threading.Monitor.IsEntered(logFileThreadStart)) System.Threading.Monitor.Exit(logFileThreadStart);
 			}
 		}
 
@@ -774,7 +774,7 @@ public class LogfileLogging
 				{
 					// Same pattern as the write thread: the monitor is held for one archive pass,
 					// including the 5 second pause after each zip, and the finally block exits it
-					// again.
+					// if held.
 					System.Threading.Monitor.Enter(ArchiveThreadStart);
 					//lock the queue to make sure it is not destroyed
 					lock (ArchiveQueue.SyncRoot)
@@ -939,7 +939,7 @@ public class LogfileLogging
 					ArchiveTimer.Change(5000, 5000);
 					System.Diagnostics.Debug.WriteLine("Starting FileTimer Again - " + mLogString);
 				}
-				System.Threading.Monitor.Exit(ArchiveThreadStart);
+				if (System.Threading.Monitor.IsEntered(ArchiveThreadStart)) System.Threading.Monitor.Exit(ArchiveThreadStart);
 				ArchivingFileQueue = null;
 				FileLogPropData = null;
 			}
@@ -1008,8 +1008,8 @@ public class LogfileLogging
 							//Writes to disk
 							if (Information.IsNothing(Logdata.FileType))
 								writer.WriteLine(Logdata.LogDate + " " + Logdata.Device + " " + Logdata.EventData);
-							else if (Logdata.FileType == FGGeneral.LogFileType.SnmpTrapsFile)
-//Writes SNmp Traps
+							else if (Logdata.FileType == FGGeneral.LogFileType.SnmpTrapsFile || Logdata.FileType == FGGeneral.LogFileType.SYSLOG)
+//Writes SNmp Traps and syslog messages
 								writer.WriteLine(Logdata.LogDate + " " + Logdata.Device + " " + Logdata.EventData);
 							else if (Logdata.FileType == FGGeneral.LogFileType.IISLogFile)
 //Writes IIS messages
