@@ -4,7 +4,9 @@
 using System;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using System.Threading.Tasks;
+using Mono.Security.Interface;
 using Nov = Novell.Directory.Ldap;
 
 namespace System.DirectoryServices.Protocols
@@ -40,6 +42,7 @@ namespace System.DirectoryServices.Protocols
 		private LdapDirectoryIdentifier mIdentifier;
 		private NetworkCredential mCredential;
 		private Nov.LdapConnection mConnection = new Nov.LdapConnection();
+		private static readonly AsyncLocal<LdapConnection> Verifying = new AsyncLocal<LdapConnection>();
 
 		public LdapSessionOptions SessionOptions { get; } = new LdapSessionOptions();
 		public TimeSpan Timeout { get; set; }
@@ -51,15 +54,22 @@ namespace System.DirectoryServices.Protocols
 			mCredential = credential;
 		}
 
+		// Novell makes its SslStream without a validation callback, so Mono's default TLS settings hand the server
+		// certificate here; TLS streams not opened by an LDAPS Bind keep the default check.
+		static LdapConnection()
+		{
+			MonoTlsSettings.DefaultSettings.RemoteCertificateValidationCallback = (host, cert, chain, errors) => Verifying.Value == null ? errors == MonoSslPolicyErrors.None : Verifying.Value.SessionOptions.VerifyServerCertificate(Verifying.Value, cert);
+		}
+
 		// Connects (LDAPS when asked), then makes a simple bind as Domain\User, or as the user name when there is no domain.
 		public void Bind()
 		{
 			mConnection.SecureSocketLayer = SessionOptions.SecureSocketLayer;
-			if (SessionOptions.VerifyServerCertificate != null)
+			var connect = Task.Run(() =>
 			{
-				mConnection.UserDefinedServerCertValidationDelegate += (cert, errors) => SessionOptions.VerifyServerCertificate(this, cert);
-			}
-			var connect = Task.Run(() => mConnection.Connect(mIdentifier.Server, mIdentifier.Port));
+				Verifying.Value = SessionOptions.VerifyServerCertificate == null ? null : this;
+				mConnection.Connect(mIdentifier.Server, mIdentifier.Port);
+			});
 			if (!connect.Wait(Timeout == TimeSpan.Zero ? TimeSpan.FromMilliseconds(-1) : Timeout))
 			{
 				throw new TimeoutException("LDAP server " + mIdentifier.Server + ":" + mIdentifier.Port + " did not answer in time");
