@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using FGGeneral;
 using Xunit;
 
@@ -82,7 +83,9 @@ namespace GartaDor.Tests
             try
             {
                 var watch = Stopwatch.StartNew();
-                Assert.False(Query(Cred(Port + 2, "agentpw"), 1).Status);
+                var query = Task.Run(() => Query(Cred(Port + 2, "agentpw"), 1));
+                Assert.True(query.Wait(10000), "the query did not time out");
+                Assert.False(query.Result.Status);
                 Assert.InRange(watch.ElapsedMilliseconds, 900, 5000);
             }
             finally
