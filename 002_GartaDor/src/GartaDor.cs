@@ -194,7 +194,10 @@ namespace GartaDor
                             wcfNetworkAgentClient.WaitingForDeviceID = false;
                             wcfNetworkAgentClient.AgentConnected = false;
                         }
-
+                        // Mono has no reliable sessions, whose keep-alives fault the channel when
+                        // the server goes away, so the server time is asked there as well.
+                        else if (wcfNetworkAgentClient.newBinding.ReliableSession == null)
+                            wcfNetworkAgentClient.nsClient.NetworkAgentGetServerTime();
                     }
 
                 }
@@ -218,6 +221,8 @@ namespace GartaDor
             catch (Exception ex)
             {
                 Debug.WriteLine(System.DateTime.Now.ToString() + " Error in StartReconnect " + ex.Message);
+                // Under Mono a lost server shows here (a timeout or an IOException), not as a fault.
+                wcfNetworkAgentClient.AgentConnected = false;
             }
         }
 
