@@ -142,11 +142,16 @@ namespace ManagementServer
             if (type.IsClass)
             {
                 object o = type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : FormatterServices.GetUninitializedObject(type);
+                PropertyInfo p = null;
                 foreach (string pair in text.Split(','))
                 {
+                    // A part that names no property belongs to the value before it (an LDAP DN: Username=cn=a,dc=b).
                     string[] kv = pair.Split(new[] { '=' }, 2);
-                    PropertyInfo p = type.GetProperty(kv[0], BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-                    p.SetValue(o, Parse(kv[1], p.PropertyType));
+                    PropertyInfo named = type.GetProperty(kv[0], BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                    if (named == null && p != null)
+                        p.SetValue(o, p.GetValue(o) + "," + pair);
+                    else
+                        (p = named).SetValue(o, Parse(kv[1], p.PropertyType));
                 }
                 return o;
             }
