@@ -70,9 +70,9 @@ public class AsyncServer{
         set { mOldTotalSyslogCounts = value; }
     }
 
-    public Int16 TotalByteCounts
+    public Int64 TotalByteCounts
     {
-        get { return checked((short)mTotalByteCounts); }
+        get { return mTotalByteCounts; }
     }
 
     public Int16 OldTotalByteCounts
@@ -211,6 +211,7 @@ public class AsyncServer{
         catch (Exception ex)
         {
             AsyncServerError?.Invoke("AsyncServer SetupServerSocket", ex.Message);
+            _ServerSocket?.Close();
             return false;
         }
     }
@@ -242,8 +243,7 @@ public class AsyncServer{
             if (di)
             {
                 UpdateSyslogCount();
-                // Counted in Int64, but TotalByteCounts narrows it to Int16 with checked, so
-                // reading that property throws once more than 32767 bytes have arrived.
+                // Counted in Int64, and TotalByteCounts reads it as Int64.
                 mTotalByteCounts = checked(mTotalByteCounts + SyslogByteCount);
 
                 // The copy is one byte longer than the datagram, so the packet always carries a
@@ -280,8 +280,17 @@ public class AsyncServer{
                 var tempDataString = Encoding.ASCII.GetString(_Buffer);
                 AsyncServerError?.Invoke("AsyncServer AcceptCallBack Data", tempDataString);
                 EndPoint retryRemote = _RemoteEndpoint;
-                _ServerSocket.BeginReceiveFrom(_Buffer, 0, _BufferLength, SocketFlags.None, ref retryRemote, new AsyncCallback(AcceptCallBack), _ServerSocket);
-                _RemoteEndpoint = (IPEndPoint)retryRemote;
+                // A socket that can no longer receive makes the retry throw; that is reported
+                // here, as an exception leaving a thread-pool callback ends the process.
+                try
+                {
+                    _ServerSocket.BeginReceiveFrom(_Buffer, 0, _BufferLength, SocketFlags.None, ref retryRemote, new AsyncCallback(AcceptCallBack), _ServerSocket);
+                    _RemoteEndpoint = (IPEndPoint)retryRemote;
+                }
+                catch (Exception retryEx)
+                {
+                    AsyncServerError?.Invoke("AsyncServer AcceptCallBack", retryEx.Message);
+                }
             }
             else
             {

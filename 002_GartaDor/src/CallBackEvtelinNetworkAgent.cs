@@ -29,8 +29,8 @@ namespace GartaDor
         {
             try
             {
-                // Reports the runtime version, not the agent assembly version.
-                return Environment.Version.ToString();
+                // Reports the agent assembly version.
+                return System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             }
 
             catch (Exception ex)
@@ -66,8 +66,8 @@ namespace GartaDor
 
         /// <summary>
         /// Copies the typed list into an ArrayList because SNMPGetArrayToWalkData takes one, and
-        /// makes up to 3 attempts. On an exception it returns the empty list created at the start,
-        /// so callers cannot tell "no values" from "failed".
+        /// makes up to 3 attempts. On an exception it returns null, so callers can tell "no values"
+        /// from "failed".
         /// </summary>
         public List<SNMP_Walk_Data> NetworkAgentSNMPgetArray(string IPAddress, List<SNMP_Data_Value> SNMPValues, DeviceCredential Cred, int Timeout)
         {
@@ -97,7 +97,7 @@ namespace GartaDor
                 SNMPData.MonitorStatus = false;
                 SNMPData.StatusText = ex1.Message.ToString();
                 ProjectData.ClearProjectError();
-                return W;
+                return null;
             }
 
             finally
@@ -107,7 +107,7 @@ namespace GartaDor
         }
 
         /// <summary>
-        /// Unlike the Get variant above, this returns null on an exception, not an empty list.
+        /// Like the Get variant above, this returns null on an exception, not an empty list.
         /// </summary>
         public List<SNMP_Walk_Data> NetworkAgentSNMPgetnextArray(string IPAddress, List<SNMP_Data_Value> SNMPValues, DeviceCredential Cred, int Timeout)
         {
@@ -662,9 +662,8 @@ namespace GartaDor
         }
 
         /// <summary>
-        /// Sets each value in order with its own request and returns only the result of the last
-        /// one. Earlier failures are hidden unless an exception is thrown. An empty list returns an
-        /// empty SNMP_Data.
+        /// Sets each value in order with its own request and returns the result of the first that
+        /// fails, or else of the last one. An empty list returns an empty SNMP_Data.
         /// </summary>
         public SNMP_Data NetworkAgentSNMPset(string IPAddress, List<SNMP_Data_Value> SNMPValues, DeviceCredential Cred, int Timeout)
         {
@@ -673,7 +672,11 @@ namespace GartaDor
             {
                 var OurSNMP = new NSSnmpInfo.SNMP_Info();
                 foreach (var NextValue in SNMPValues)
+                {
                     S = OurSNMP.SNMPSet(IPAddress, Cred.CommunityWrite, Cred.ProtocolVersion, NextValue.OID, NextValue.Value, NextValue.Datatype);
+                    if (!S.Status)
+                        break;
+                }
                 return S;
             }
 
@@ -741,9 +744,12 @@ namespace GartaDor
         {
             try
             {
-                // Timeout is passed through unchanged, but Retries is not used. The value 128 goes
-                // in the parameter position that matches the TTL parameter of PingWithOptions.
-                return NetworkFunctions.PingReachability(IPAddress, Timeout, 128);
+                // Timeout is passed through unchanged, and a failed echo is sent again up to Retries
+                // times. The value 128 goes in the TTL parameter.
+                var Reply = NetworkFunctions.PingReachability(IPAddress, Timeout, 128);
+                for (int i = 0; i < Retries && (Reply == null || !Reply.Status); i++)
+                    Reply = NetworkFunctions.PingReachability(IPAddress, Timeout, 128);
+                return Reply;
             }
 
             catch (Exception ex)
@@ -1024,9 +1030,8 @@ namespace GartaDor
         }
 
         /// <summary>
-        /// Returns the input without its first two bytes. This assumes a one-byte length field, so
-        /// a value whose encoded length takes more than one byte keeps some length bytes at the
-        /// front.
+        /// Returns the input without its tag and length bytes: two bytes for a one-byte length
+        /// field, more when the encoded length takes more than one byte.
         /// </summary>
         public byte[] SNMPDataToRaw(byte[] SNMPRawData)
         {
@@ -1040,10 +1045,10 @@ namespace GartaDor
                     if (SNMPRawData.Length > 2)
                     {
                         int msg1 = SNMPRawData.Length - 1;
-                        // Copies from index 2 to the end, dropping the first two bytes (the tag
-                        // and a single length byte). Example: 6 input bytes give 4 output bytes,
-                        // input[2] through input[5].
-                        for (int i = 2, loopTo = msg1; i <= loopTo; i++)
+                        // Copies from after the length field to the end, dropping the tag and the
+                        // length bytes. Example: 6 input bytes with a single length byte give 4
+                        // output bytes, input[2] through input[5].
+                        for (int i = (SNMPRawData[1] & 0x80) == 0 ? 2 : 2 + (SNMPRawData[1] & 0x7F), loopTo = msg1; i <= loopTo; i++)
                             Temp.Add(SNMPRawData[i]);
                         return Temp.ToArray();
                     }

@@ -127,16 +127,15 @@ namespace GartaDor
 
                     //if no mangementserver is configured, try to resolve it from the domain
 
-                    if (string.IsNullOrEmpty(AgentConfiguration.ManagementServer))
+                    if (string.IsNullOrWhiteSpace(AgentConfiguration.ManagementServer))
                     {
                         var properties = IPGlobalProperties.GetIPGlobalProperties();
                         if (!string.IsNullOrEmpty(properties.DomainName))
                         {
                             // try to resolve ip
                             string dnsaddress = NetworkFunctions.GetIPaddressFromDNS("EVTELIN-NETWORKAGENT." + properties.DomainName);
-                            // A single space is stored when the lookup fails, so IsNullOrEmpty is
-                            // false from then on and the domain lookup runs only once; later
-                            // attempts pass " " as the server name.
+                            // A single space is stored when the lookup fails; it counts as no
+                            // server, so the next attempt looks the name up again.
                             if (string.IsNullOrEmpty(dnsaddress))
                                 AgentConfiguration.ManagementServer = " ";
                             else
@@ -245,7 +244,7 @@ namespace GartaDor
                 {
                     foreach (var IntInterface in AllInterfaces)
                     {
-                        if ((IntInterface.OperationalStatus == OperationalStatus.Up))
+                        if ((IntInterface.OperationalStatus == OperationalStatus.Up) && IntInterface.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                         {
                             return IntInterface;
                         }

@@ -743,6 +743,14 @@ public class LogfileLogging
 					FileTimer.Change(5000, 5000);
 					System.Diagnostics.Debug.WriteLine("Starting FileTimer Again - " + mLogString);
 				}
+				// Without a FileTimer a new write thread takes over, unless this one is being ended.
+				else if (!(ex is System.Threading.ThreadAbortException))
+				{
+					logFileThread = new System.Threading.Thread(logFileThreadStart);
+					logFileThread.IsBackground = true;
+					logFileThread.Name = "WriteTimerlog - logFileThreadStart";
+					logFileThread.Start();
+				}
 			}
 
 			finally
@@ -1014,6 +1022,9 @@ public class LogfileLogging
 							else if (Logdata.FileType == FGGeneral.LogFileType.IISLogFile)
 //Writes IIS messages
 								writer.WriteLine(Logdata.EventData);
+							else if (Logdata.FileType == FGGeneral.LogFileType.ExchangeLogFile)
+//Writes Exchange messages
+								writer.WriteLine(Logdata.LogDate + "\t" + Logdata.LogSeverityText + "\t" + Logdata.Device + "\t" + Logdata.EventData);
 
 
 							if (Information.IsNothing(Logdata.Device) == false)
@@ -1074,10 +1085,9 @@ public class LogfileLogging
 					{
 						if (LogErrorEvent != null)
 							LogErrorEvent("ZipIt", "Putting " + FilePath + " To Zip Archive : " + ZipPath + ".zip");
-						// Neither the zip stream nor the file it wraps is in a using block, so
-						// they are closed only on the success path through Close. An exception
-						// part-way through leaves them open.
-						ICSharpCode.SharpZipLib.Zip.ZipOutputStream oZipOutputStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(System.IO.File.Create(ZipPath + ".zip"));
+						// The zip stream owns the file it wraps; the using declaration closes both
+						// when an exception leaves this block part-way through.
+						using ICSharpCode.SharpZipLib.Zip.ZipOutputStream oZipOutputStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(System.IO.File.Create(ZipPath + ".zip"));
 						oZipOutputStream.SetLevel(5);
 						using (System.IO.FileStream oFileStream = System.IO.File.OpenRead(s))
 						{

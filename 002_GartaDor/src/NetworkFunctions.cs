@@ -43,7 +43,7 @@ namespace GartaDor
 
                 options = new PingOptions(ttl, false);
 
-                reply = p.Send(Host, Timeout);
+                reply = p.Send(Host, Timeout, buf, options);
 
                 if (reply.Status == IPStatus.Success)
                 {
@@ -119,7 +119,7 @@ namespace GartaDor
         /// </summary>
         public static FGGeneral.PingReplyStatus PingWithOptions(string IPAddress, int Timeout, int TTL = 128, bool DontFragment = false, int MTUSize = 0)
         {
-            System.Net.NetworkInformation.Ping m_Ping;
+            System.Net.NetworkInformation.Ping m_Ping = null;
             System.Net.NetworkInformation.PingOptions m_PingOptions;
             System.Net.NetworkInformation.PingReply m_PingReply;
             FGGeneral.PingReplyStatus m_PingReplyStatus = new FGGeneral.PingReplyStatus();
@@ -201,6 +201,8 @@ namespace GartaDor
             }
             finally
             {
+                if (m_Ping != null)
+                    m_Ping.Dispose();
                 m_Ping = null;
                 m_PingOptions = null;
                 m_PingReply = null;
@@ -217,7 +219,7 @@ namespace GartaDor
             FGGeneral.PingReplyStatus m_PingReplyStatus = new FGGeneral.PingReplyStatus();
             try
             {
-                System.Net.NetworkInformation.Ping myPing = new System.Net.NetworkInformation.Ping();
+                using System.Net.NetworkInformation.Ping myPing = new System.Net.NetworkInformation.Ping();
                 System.Net.NetworkInformation.PingReply reply = myPing.Send(device, timeout);
                 if ((reply.Status == System.Net.NetworkInformation.IPStatus.Success))
                 {
@@ -326,18 +328,19 @@ namespace GartaDor
             try
             {
                 // The buffer has room for 7 bytes. SendARP writes back the real length, e.g. 6 for
-                // Ethernet, and only that many bytes are formatted.
+                // Ethernet, and only that many bytes are formatted; after an error code, none are.
                 byte[] mac = new byte[7];
                 System.Net.IPAddress remote = System.Net.IPAddress.Parse(DeviceIP);
                 int length = mac.Length;
                 m_Stopwatch.Start();
                 // IPAddress.Address holds the four address bytes in network order, which is the
                 // layout SendARP expects.
-                NetworkFunctions.SendARP((uint)remote.Address, 0, mac, ref length);
+                if (NetworkFunctions.SendARP((uint)remote.Address, 0, mac, ref length) != 0)
+                    length = 0;
                 String macAddress = BitConverter.ToString(mac, 0, length);
                 m_Stopwatch.Stop();
-                // BitConverter.ToString yields an empty string only when the returned length is
-                // zero. "AA-BB-…" becomes "AA:BB:…".
+                // BitConverter.ToString yields an empty string only when the length is zero.
+                // "AA-BB-…" becomes "AA:BB:…".
                 if (String.IsNullOrEmpty(macAddress) == false)
                 {
                     macAddress = macAddress.Replace("-", ":");

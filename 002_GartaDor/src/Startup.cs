@@ -50,7 +50,7 @@ namespace GartaDor
                             if (mddefaults.AgentConfiguration.EnableSyslogServer == true)
                             {
                                 LogConfList = mddefaults.AgentConfiguration.LogConfigurations;
-                                LogConfList[0].Filter.Add("106023");
+                                if (LogConfList.Count > 0) LogConfList[0].Filter.Add("106023");
 
 
 
@@ -77,6 +77,7 @@ namespace GartaDor
                                         mddefaults.AgentConfiguration.LogPath = AgentPath + "\\Logs";
                                     }
                                     LogPath = mddefaults.AgentConfiguration.LogPath;
+                                    Directory.CreateDirectory(LogPath);
                                     if (Directory.Exists(LogPath))
                                         Logger = new FGGeneral.LogfileLogging(LogFileType.SYSLOG, "Syslog", 5000);
                                     Mongo = new MongoDB_COntext("", "", "", "");
@@ -107,6 +108,7 @@ namespace GartaDor
             }
             catch (Exception ex)
             {
+                mddefaults.DebugEventlog.WriteEntry("Error in StartGartaDorWorkerThread " + ex.Message, EventLogEntryType.Error, 103);
                 Debug.WriteLine("");
             }
         }
@@ -118,12 +120,12 @@ namespace GartaDor
                 var asyncServ = new AsyncServer(ServerBinding.IPBinding, ServerBinding.PortBinding);
                 asyncServ.AsyncServerError += ShowError;
                 asyncServ.SyslogReceived += SyslogReceived;
-                asyncServ.Start();
+                bool started = asyncServ.Start();
                 lock (SysLogList)
                 {
                     SysLogList.Add(asyncServ);
                 }
-                return true;
+                return started;
             }
             catch (Exception ex)
             {
@@ -167,6 +169,7 @@ namespace GartaDor
             }
             catch (Exception ex)
             {
+                mddefaults.DebugEventlog.WriteEntry("Error in CreateNewAgentConfiguration " + ex.Message, EventLogEntryType.Error, 104);
                 Debug.WriteLine("");
             }
         }
@@ -177,6 +180,7 @@ namespace GartaDor
             try
             {
                 Debug.WriteLine("Error in " + SubRoutine + " : " + Message);
+                mddefaults.DebugEventlog.WriteEntry("Error in " + SubRoutine + " : " + Message, EventLogEntryType.Error, 505);
             }
             catch (Exception ex)
             {
@@ -301,11 +305,10 @@ namespace GartaDor
                         if (Information.IsNothing(mddefaults.AgentConfiguration.ManagementServer))
                             mddefaults.AgentConfiguration.ManagementServer = "";
                         var xs = new System.Xml.Serialization.XmlSerializer(typeof(FGGeneral.NetworkAgentConfigurationClass));
+                        using (FileStream fs = new FileStream(AgentPath + "/networkagent.conf", FileMode.Create))
                         {
-                            FileStream fs = new FileStream(AgentPath + "/networkagent.conf", FileMode.Create);
                             xs.Serialize(fs, mddefaults.AgentConfiguration);
                             fs.Close();
-                            fs = null;
                             xs = null;
                         }
                     }
@@ -319,6 +322,7 @@ namespace GartaDor
             }
             catch (Exception ex)
             {
+                mddefaults.DebugEventlog.WriteEntry("Error in SaveConfiguration " + ex.Message, EventLogEntryType.Error, 105);
                 return false;
             }
         }
@@ -330,11 +334,10 @@ namespace GartaDor
                 {
                     {
                         var xs = new System.Xml.Serialization.XmlSerializer(typeof(List<FGGeneral.SNMP_Walk_Data>));
+                        using (FileStream fs = new FileStream(Path, FileMode.Create))
                         {
-                            FileStream fs = new FileStream(Path, FileMode.Create);
                             xs.Serialize(fs, SNMPWalkData);
                             fs.Close();
-                            fs = null;
                             xs = null;
                         }
                     }

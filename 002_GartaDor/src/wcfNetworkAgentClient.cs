@@ -28,7 +28,7 @@ namespace GartaDor
                 if (!Information.IsNothing(factory))
                 {
                     if (factory.State == CommunicationState.Faulted)
-                        factory.Close();
+                        factory.Abort();
                     else
                     {
                         factory.Abort();

@@ -35,6 +35,8 @@ namespace GartaDor.Tests
                 RedirectStandardError = true
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            // Event log entries are kept as files in Folder/eventlog/<log name>.
+            info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Folder, "eventlog");
             Service = Process.Start(info);
             Service.OutputDataReceived += (s, e) => { };
             Service.ErrorDataReceived += (s, e) => { };

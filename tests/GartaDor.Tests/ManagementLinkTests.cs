@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -103,8 +104,9 @@ namespace GartaDor.Tests
         [Fact]
         public void ServerNotConfiguredIsFoundAsEvtelinNetworkAgentInTheDomain()
         {
-            // The agent runs in a UTS namespace of its own whose domain name is gartador.test; the
-            // name resolves through a line added to /etc/hosts for the test, so no DNS query is sent.
+            // The agent runs in a UTS namespace of its own, with no domain name at its first attempt
+            // and gartador.test from then on; the name resolves through a line added to /etc/hosts
+            // for the test, so no DNS query is sent.
             const string Name = "EVTELIN-NETWORKAGENT.gartador.test";
             string hostsLine = "127.0.0.1 " + Name + " # ManagementLinkTests";
             File.AppendAllText("/etc/hosts", hostsLine + "\n");
@@ -116,7 +118,7 @@ namespace GartaDor.Tests
                     conf.ManagementServer = "";
                     Write(agent.ConfPath, conf);
                     Server.Start("127.0.0.1", Port + 2);
-                    var info = new ProcessStartInfo("unshare", "-u sh -c \"domainname gartador.test && exec mono-service --no-daemon -l:" + agent.Folder + "/agent.lock -d:" + agent.Folder + " GartaDor.exe\"")
+                    var info = new ProcessStartInfo("unshare", "-u sh -c \"domainname '' && exec mono-service --no-daemon -l:" + agent.Folder + "/agent.lock -d:" + agent.Folder + " GartaDor.exe\"")
                     {
                         WorkingDirectory = agent.Folder,
                         UseShellExecute = false,
@@ -125,6 +127,8 @@ namespace GartaDor.Tests
                     };
                     info.EnvironmentVariables["MONO_IOMAP"] = "all";
                     agent.Service = Process.Start(info);
+                    Thread.Sleep(15000); // the first attempt comes 10 s after the start
+                    Process.Start("nsenter", "-u -t " + agent.Service.Id + " domainname gartador.test").WaitForExit();
                     Assert.True(AgentProcess.WaitFor(() => Seen("assigned ID").Count > 0, 30000), string.Join("\n", Server.Log));
                     Assert.StartsWith("first-time connect: FQDN " + Dns.GetHostName() + ".gartador.test, ", Seen("first-time")[0]);
                     Assert.True(AgentProcess.WaitFor(() => Read(agent.ConfPath).ManagementServer == Name, 5000));
@@ -171,6 +175,19 @@ namespace GartaDor.Tests
         }
 
         [Fact]
+        public void AgentConnectsAgainAfterItsChannelFactoryFaulted()
+        {
+            mddefaults.AgentConfiguration.NetworkAgentID = "agent-1";
+            Server.Start("127.0.0.1", Port);
+            Tick();
+            typeof(System.ServiceModel.Channels.CommunicationObject).GetMethod("Fault", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wcfNetworkAgentClient.factory, null);
+            Assert.False(wcfNetworkAgentClient.AgentConnected);
+            Tick();
+            Assert.True(wcfNetworkAgentClient.AgentConnected);
+            Assert.Equal(2, Seen("logon: ID agent-1").Count);
+        }
+
+        [Fact]
         public void UnreachableServerLeavesTheAgentDisconnectedAndTheTimerRetries()
         {
             mddefaults.AgentConfiguration.NetworkAgentID = "agent-1";
@@ -194,7 +211,7 @@ namespace GartaDor.Tests
             Tick(); // one command per call
             Tick();
             Tick();
-            Assert.Equal(Environment.Version.ToString(), await version);
+            Assert.Equal(typeof(CallBackEvtelinNetworkAgent).Assembly.GetName().Version.ToString(), await version);
             Assert.Equal(new[] { Environment.Version.ToString() }, (List<string>)await dotNet);
             var got = (NetworkAgentConfigurationClass)await conf;
             var file = Read(ConfPath);

@@ -27,7 +27,7 @@ namespace GartaDor.Tests
                 Assert.True(agent.Stop());
 
                 var conf = Read(agent.ConfPath);
-                var nif = NetworkInterface.GetAllNetworkInterfaces().First(n => n.OperationalStatus == OperationalStatus.Up);
+                var nif = NetworkInterface.GetAllNetworkInterfaces().First(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback);
                 Assert.Equal(nif.GetPhysicalAddress().ToString(), conf.AgentMacAddress);
                 string ip = nif.GetIPProperties().UnicastAddresses.Select(a => a.Address).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork)?.ToString() ?? "";
                 Assert.Equal(ip, conf.AgentIP);

@@ -15,7 +15,7 @@ namespace GartaDor.Tests
     /// <summary>
     /// The syslog server: receiving and logging (the agent under mono-service), managing bindings and
     /// log configurations from the server (CallBackEvtelinNetworkAgent in this process), archiving.
-    /// Ports: UDP 5160-5161 on 127.0.0.1.
+    /// Ports: UDP 5160-5162 on 127.0.0.1.
     /// </summary>
     public class SyslogTests : IDisposable
     {
@@ -79,8 +79,8 @@ namespace GartaDor.Tests
         {
             using (var agent = new AgentProcess())
             {
+                // LogPath does not exist yet: the agent makes it.
                 string logs = Path.Combine(agent.Folder, "Logs");
-                Directory.CreateDirectory(logs);
                 var conf = new NetworkAgentConfigurationClass { ManagementServer = "127.0.0.1", Port = 5160, ReconnectTime = 600, EnableSyslogServer = true, LogPath = logs };
                 conf.SyslogServerBinding.Add(new SyslogBinding { IPBinding = "127.0.0.1", PortBinding = 5160 });
                 conf.AllowedIP.AddRange(new[] { "127.0.0.1", "127.0.0.2" });
@@ -118,6 +118,31 @@ namespace GartaDor.Tests
         }
 
         [Fact]
+        public void AgentListensWithoutLogConfigurationsAndRecordsAnErrorThatEndsItsStart()
+        {
+            using (var agent = new AgentProcess())
+            {
+                var conf = new NetworkAgentConfigurationClass { ManagementServer = "127.0.0.1", Port = 5162, ReconnectTime = 600, EnableSyslogServer = true };
+                conf.SyslogServerBinding.Add(new SyslogBinding { IPBinding = "127.0.0.1", PortBinding = 5162 });
+                void Start()
+                {
+                    using (var fs = new FileStream(agent.ConfPath, FileMode.Create))
+                        new XmlSerializer(typeof(NetworkAgentConfigurationClass)).Serialize(fs, conf);
+                    agent.Start();
+                }
+                Start();
+                Assert.True(AgentProcess.WaitFor(() => Bound(5162), 30000), "the agent never bound 127.0.0.1:5162");
+                Assert.True(agent.Stop());
+
+                conf.AllowedIP.Add("no address");
+                Start();
+                string log = Path.Combine(agent.Folder, "eventlog");
+                Assert.True(AgentProcess.WaitFor(() => Directory.Exists(log) && Directory.GetFiles(log, "*.log", SearchOption.AllDirectories)
+                    .Any(f => File.ReadAllText(f).Contains("Error in StartGartaDorWorkerThread")), 30000));
+            }
+        }
+
+        [Fact]
         public void BindingsAreListedAddedStoppedStartedAndRemoved()
         {
             Startup.LogConfList.Add(new SyslogLogConfiguration { IPAddress = "0.0.0.0", LogToFile = true });
@@ -136,12 +161,20 @@ namespace GartaDor.Tests
             Assert.True(Agent.NetworkAgentStartSyslogServerBinding(info.UUID));
             Assert.True(Agent.NetworkAgentGetSyslogServerBindingsAsList().Single().State);
             Assert.True(Logged(5161, "after restart"));
+            // The byte count goes past Int16 without an overflow.
+            for (int i = 0; i < 9; i++)
+                Send("127.0.0.1", 5161, "<13>" + new string('x', 4000));
+            Assert.True(AgentProcess.WaitFor(() => Startup.SysLogList.Single().TotalByteCounts > 36000, 5000));
 
             Assert.False(Agent.NetworkAgentRemoveSyslogServerBinding(Guid.NewGuid().ToString()));
             Assert.True(Agent.NetworkAgentRemoveSyslogServerBinding(info.UUID));
             Assert.Empty(Agent.NetworkAgentGetSyslogServerBindingsAsList());
             Assert.Empty(SavedConfiguration().SyslogServerBinding);
             Assert.True(AgentProcess.WaitFor(() => !Bound(5161), 3000));
+
+            // An address this machine does not have can't be bound: the add says so.
+            Assert.False(Agent.NetworkAgentAddSyslogServerBinding(new SyslogBinding { IPBinding = "203.0.113.7", PortBinding = 5161 }));
+            Assert.False(Agent.NetworkAgentGetSyslogServerBindingsAsList().Single().State);
         }
 
         [Fact]
@@ -195,6 +228,23 @@ namespace GartaDor.Tests
                 Assert.Equal(content, new StreamReader(zf.GetInputStream(zf.GetEntry("a.log"))).ReadToEnd());
             Assert.Equal(("b.log", 1L), (logger["10.0.0.9"].Filename, logger["10.0.0.9"].EventCount));
             Assert.Equal(new[] { "d 10.0.0.9 three" }, Lines(Path.Combine(device, "b.log")));
+        }
+
+        [Fact]
+        public void WriterGoesOnAfterALineThatFailsAndWritesExchangeLines()
+        {
+            var logger = new LogfileLogging(LogFileType.SYSLOG, "Syslog", 100);
+            string device = Path.Combine(Logs, "10.0.0.8"), file = Path.Combine(device, "a.log");
+            Directory.CreateDirectory(device);
+            LogFileQueueData Line(string name, LogFileType type, string text) => new LogFileQueueData { Device = "10.0.0.8", LogFilePath = device, LogfileName = name, LogDate = "d", LogSeverityText = "Error", EventData = text, FileType = type };
+
+            logger.PutToLogQueue(Line("a.log", LogFileType.SYSLOG, "one"));
+            Assert.True(AgentProcess.WaitFor(() => Lines(file).Length == 1, 5000));
+            logger.PutToLogQueue(Line(null, LogFileType.SYSLOG, "no file name"));
+            System.Threading.Thread.Sleep(1000);
+            logger.PutToLogQueue(Line("a.log", LogFileType.ExchangeLogFile, "two"));
+            Assert.True(AgentProcess.WaitFor(() => Lines(file).Length == 2, 5000));
+            Assert.Equal("d\tError\t10.0.0.8\ttwo", Lines(file)[1]);
         }
 
         [Fact]
