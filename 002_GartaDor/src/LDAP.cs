@@ -31,6 +31,7 @@ namespace GartaDor
 			string Username = "";
 			string Password = "";
 			string Domain = "";
+			int ProtocolVersion = 0;
 
 			try
 			{
@@ -46,6 +47,7 @@ namespace GartaDor
 					Username = Cred.Username;
 					Password = Cred.Password;
 					Domain = Cred.Domain;
+					ProtocolVersion = Cred.ProtocolVersion;
 				}
 
 				Stopwatch.Reset();
@@ -58,13 +60,13 @@ namespace GartaDor
 
 				// Only versions above 1 are passed to the session. Otherwise the connection keeps
 				// its library default.
-				if(Cred.ProtocolVersion > 1)
+				if(ProtocolVersion > 1)
                 {
-					ldConnection.SessionOptions.ProtocolVersion = Cred.ProtocolVersion;
+					ldConnection.SessionOptions.ProtocolVersion = ProtocolVersion;
                 }
                 else
                 {
-					Cred.ProtocolVersion = 2;
+					ProtocolVersion = 2;
                 }
 
 				// The whole-second Timeout applies to each operation on this connection, including
@@ -75,7 +77,8 @@ namespace GartaDor
 				{
 					ldConnection.SessionOptions.SecureSocketLayer = true;
 					// For LDAPS, the server certificate is accepted only when an X509Chain can be
-					// built for it. Any exception during that check counts as rejection.
+					// built for it and it is issued for Hostname. Any exception during that check
+					// counts as rejection.
 					ldConnection.SessionOptions.VerifyServerCertificate = (LdapConnection Connection, X509Certificate Certificate) => Conversions.ToBoolean(VerifiyCertificate(Connection, Certificate));
 				}
 
@@ -198,7 +201,7 @@ namespace GartaDor
 				{
 					// Chain.Build uses the default chain policy. It returns false for an untrusted
 					// or incomplete chain rather than throwing.
-					VerifiyCertificateRet = Chain.Build(new X509Certificate2(certificate));
+					VerifiyCertificateRet = Chain.Build(new X509Certificate2(certificate)) && MatchesServerName(Connection, certificate);
 				}
 			}
 			catch (Exception ex)
@@ -212,6 +215,50 @@ namespace GartaDor
 			return VerifiyCertificateRet;
 		}
 
+		// As the default validation does, the certificate must be issued for the server connected to:
+		// one of the DNS names or IP addresses among its subject alternative names or, when it has
+		// none, its common name. A leading "*." stands for exactly one label.
+		private static bool MatchesServerName(LdapConnection Connection, X509Certificate certificate)
+		{
+			string ServerName = ((LdapDirectoryIdentifier)Connection.Directory).Servers[0];
+			var Certificate2 = new X509Certificate2(certificate);
+			var Names = new List<string>();
+			foreach (X509Extension Extension in Certificate2.Extensions)
+			{
+				if (Extension.Oid.Value != "2.5.29.17")
+					continue;
+				// A DER SEQUENCE of GeneralName: dNSName is tagged [2], iPAddress [7].
+				byte[] Der = Extension.RawData;
+				int Position = 1;
+				int ReadLength()
+				{
+					int Length = Der[Position++];
+					if (Length > 0x7F)
+					{
+						int Count = Length & 0x7F;
+						for (Length = 0; Count > 0; Count--)
+							Length = (Length << 8) | Der[Position++];
+					}
+					return Length;
+				}
+				ReadLength();
+				while (Position < Der.Length)
+				{
+					byte Tag = Der[Position++];
+					int Length = ReadLength();
+					if (Tag == 0x82)
+						Names.Add(System.Text.Encoding.ASCII.GetString(Der, Position, Length));
+					if (Tag == 0x87)
+						Names.Add(new IPAddress(Der.Skip(Position).Take(Length).ToArray()).ToString());
+					Position += Length;
+				}
+			}
+			if (Names.Count == 0)
+				Names.Add(Certificate2.GetNameInfo(X509NameType.DnsName, false));
+			int Dot = ServerName.IndexOf('.');
+			return Names.Any(Name => string.Equals(Name, ServerName, StringComparison.OrdinalIgnoreCase) || (Name.StartsWith("*.") && Dot > 0 && string.Equals(Name.Substring(1), ServerName.Substring(Dot), StringComparison.OrdinalIgnoreCase)));
+		}
+
 		/// <summary>
 		/// Older query through DirectoryEntry and DirectorySearcher that takes port and credential
 		/// type from the stored credential.
@@ -221,10 +268,10 @@ namespace GartaDor
 			var Stopwatch = new Stopwatch();
 			TimeSpan ts = new TimeSpan();
 
-			DirectoryEntry directoryEntry;
+			DirectoryEntry directoryEntry = null;
 			int ResultsCount = 0;
-			DirectorySearcher directorySearcher;
-			SearchResultCollection searchResults;
+			DirectorySearcher directorySearcher = null;
+			SearchResultCollection searchResults = null;
 			FGGeneral.LDAPResults LDAPResponse = new FGGeneral.LDAPResults();
 			List<FGGeneral.LDAPResult> LDAPResults = new List<FGGeneral.LDAPResult>();
 
@@ -257,11 +304,11 @@ namespace GartaDor
 				// current process identity instead of the stored one.
 				if (string.IsNullOrEmpty(Username) | string.IsNullOrEmpty(Password))
 				{
-					directoryEntry = new DirectoryEntry("LDAP://" + Hostname + ":" + Conversions.ToString(Port));
+					directoryEntry = new DirectoryEntry("LDAP://" + Hostname + ":" + Conversions.ToString(Port) + (string.IsNullOrEmpty(BaseDN) ? "" : "/" + BaseDN));
 				}
 				else
 				{
-					directoryEntry = new DirectoryEntry("LDAP://" + Hostname + ":" + Conversions.ToString(Port), Username, Password, AuthenticationTypes.Secure);
+					directoryEntry = new DirectoryEntry("LDAP://" + Hostname + ":" + Conversions.ToString(Port) + (string.IsNullOrEmpty(BaseDN) ? "" : "/" + BaseDN), Username, Password, AuthenticationTypes.Secure);
 				}
 
 				// This overrides the authentication type set in the constructor. Other credential
@@ -276,13 +323,15 @@ namespace GartaDor
 
 					case FGGeneral.DeviceCredentialType.LDAPS:
 						{
-							directoryEntry.AuthenticationType = AuthenticationTypes.Secure;
+							directoryEntry.AuthenticationType = AuthenticationTypes.Secure | AuthenticationTypes.SecureSocketsLayer;
 							break;
 						}
 				}
 
 				directorySearcher = new DirectorySearcher(directoryEntry, Query);
 				directorySearcher.SearchScope = System.DirectoryServices.SearchScope.Subtree;
+				directorySearcher.ServerTimeLimit = new TimeSpan(0, 0, Timeout);
+				directorySearcher.ClientTimeout = new TimeSpan(0, 0, Timeout);
 
 
 				if (!(PropertiesToLoad is null))
@@ -333,7 +382,7 @@ namespace GartaDor
 
 				Stopwatch.Stop();
 				// The SearchResultCollection holds unmanaged resources and is released explicitly
-				// here. On the exception path it is only dropped.
+				// here. On the exception path the finally block releases it.
 				searchResults.Dispose();
 				directorySearcher.Dispose();
 				directoryEntry.Close();
@@ -345,6 +394,7 @@ namespace GartaDor
 				LDAPResponse.Status = true;
 				LDAPResponse.Results = LDAPResults;
 				LDAPResponse.StatusText = "Returned " + Conversions.ToString(LDAPResults.Count) + " records";
+				LDAPResponse.ResponseTime = checked((int)ResponseTime);
 
 				return LDAPResponse;
 
@@ -368,6 +418,9 @@ namespace GartaDor
 			{
 				ts = default;
 				Stopwatch = null;
+				searchResults?.Dispose();
+				directorySearcher?.Dispose();
+				directoryEntry?.Dispose();
 				directoryEntry = null;
 				directorySearcher = null;
 				searchResults = null;
@@ -377,18 +430,18 @@ namespace GartaDor
 
 
 		/// <summary>
-		/// Oldest query path. It always uses the default port, and it sets authentication to None
-		/// after the entry is built.
+		/// Oldest query path. It always uses the default port, and without credentials it sets
+		/// authentication to None after the entry is built.
 		/// </summary>
 		public static FGGeneral.LDAPResults LDAPQueryOld(string Hostname, int Timeout, string username = "", string password = "", string Query = "", string BaseDN = "", List<string> PropertiesToLoad = null)
 		{
 			var Stopwatch = new Stopwatch();
 			TimeSpan ts = new TimeSpan();
 
-			DirectoryEntry directoryEntry;
+			DirectoryEntry directoryEntry = null;
 			int ResultsCount = 0;
-			DirectorySearcher directorySearcher;
-			SearchResultCollection searchResults;
+			DirectorySearcher directorySearcher = null;
+			SearchResultCollection searchResults = null;
 			FGGeneral.LDAPResults LDAPResponse = new FGGeneral.LDAPResults();
 			List<FGGeneral.LDAPResult> LDAPResults = new List<FGGeneral.LDAPResult>();
 
@@ -401,18 +454,21 @@ namespace GartaDor
 
 				if (string.IsNullOrEmpty(username) | string.IsNullOrEmpty(password))
 				{
-					directoryEntry = new DirectoryEntry("LDAP://" + Hostname);
+					directoryEntry = new DirectoryEntry("LDAP://" + Hostname + (string.IsNullOrEmpty(BaseDN) ? "" : "/" + BaseDN));
 				}
 				else
 				{
-					directoryEntry = new DirectoryEntry("LDAP://" + Hostname, username, password, AuthenticationTypes.Secure);
+					directoryEntry = new DirectoryEntry("LDAP://" + Hostname + (string.IsNullOrEmpty(BaseDN) ? "" : "/" + BaseDN), username, password, AuthenticationTypes.Secure);
 				}
 
-				// This replaces the Secure type passed to the constructor, whether or not
-				// credentials were given.
-				directoryEntry.AuthenticationType = AuthenticationTypes.None;
+				// Without credentials this replaces the Secure type passed to the constructor. With
+				// them Secure stays, so the password is not sent by simple bind in cleartext.
+				if (string.IsNullOrEmpty(username) | string.IsNullOrEmpty(password))
+					directoryEntry.AuthenticationType = AuthenticationTypes.None;
 				directorySearcher = new DirectorySearcher(directoryEntry, Query);
 				directorySearcher.SearchScope = System.DirectoryServices.SearchScope.Subtree;
+				directorySearcher.ServerTimeLimit = new TimeSpan(0, 0, Timeout);
+				directorySearcher.ClientTimeout = new TimeSpan(0, 0, Timeout);
 
 				if (!(PropertiesToLoad is null))
 				{
@@ -468,6 +524,7 @@ namespace GartaDor
 				LDAPResponse.Status = true;
 				LDAPResponse.Results = LDAPResults;
 				LDAPResponse.StatusText = "Returned " + Conversions.ToString(LDAPResults.Count) + " records";
+				LDAPResponse.ResponseTime = checked((int)ResponseTime);
 
 				return LDAPResponse;
 
@@ -490,6 +547,9 @@ namespace GartaDor
 			{
 				ts = default;
 				Stopwatch = null;
+				searchResults?.Dispose();
+				directorySearcher?.Dispose();
+				directoryEntry?.Dispose();
 				directoryEntry = null;
 				directorySearcher = null;
 				searchResults = null;

@@ -1,6 +1,6 @@
-// Stand-in for System.DirectoryServices.Protocols (LdapConnection, LdapDirectoryIdentifier, LdapSessionOptions,
-// VerifyServerCertificateCallback, AuthType), which Mono does not implement; the work is done by Mono's
-// Novell.Directory.Ldap client. Only the members LDAP.cs calls.
+// Stand-in for System.DirectoryServices.Protocols (LdapConnection, DirectoryIdentifier, LdapDirectoryIdentifier,
+// LdapSessionOptions, VerifyServerCertificateCallback, AuthType), which Mono does not implement; the work is done
+// by Mono's Novell.Directory.Ldap client. Only the members LDAP.cs calls.
 using System;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
@@ -18,10 +18,16 @@ namespace System.DirectoryServices.Protocols
 
 	public delegate bool VerifyServerCertificateCallback(LdapConnection connection, X509Certificate certificate);
 
-	public class LdapDirectoryIdentifier
+	public abstract class DirectoryIdentifier
+	{
+	}
+
+	public class LdapDirectoryIdentifier : DirectoryIdentifier
 	{
 		internal string Server;
 		internal int Port;
+
+		public string[] Servers => new[] { Server };
 
 		public LdapDirectoryIdentifier(string server, int portNumber)
 		{
@@ -44,6 +50,7 @@ namespace System.DirectoryServices.Protocols
 		private Nov.LdapConnection mConnection = new Nov.LdapConnection();
 		private static readonly AsyncLocal<LdapConnection> Verifying = new AsyncLocal<LdapConnection>();
 
+		public DirectoryIdentifier Directory => mIdentifier;
 		public LdapSessionOptions SessionOptions { get; } = new LdapSessionOptions();
 		public TimeSpan Timeout { get; set; }
 		public AuthType AuthType { get; set; }

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.DirectoryServices.Protocols;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using FGGeneral;
 using Xunit;
@@ -98,6 +100,26 @@ namespace GartaDor.Tests
         public void NoCredentialGivesNull()
         {
             Assert.Null(Query(null));
+        }
+
+        [Fact]
+        public void OlderQuerySearchesUnderBaseDN()
+        {
+            var r = LDAP.LDAPQueryOld1("127.0.0.1", 5, Cred(Port, "agentpw"), "(objectClass=person)", People, new List<string> { "cn" });
+
+            Assert.True(r.Status, r.StatusText);
+            Assert.Equal("Returned 3 records", r.StatusText);
+        }
+
+        [Fact]
+        public void LdapsRefusesATrustedCertificateForAnotherHost()
+        {
+            var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+            store.Open(OpenFlags.ReadOnly);
+            var certificate = store.Certificates.Find(X509FindType.FindBySubjectName, "ISRG Root X1", false)[0];
+            var connection = new LdapConnection(new LdapDirectoryIdentifier("127.0.0.1", Port), new NetworkCredential());
+
+            Assert.False((bool)LDAP.VerifiyCertificate(connection, certificate));
         }
     }
 }
