@@ -79,8 +79,9 @@ namespace NSSnmpInfo
 		public FGGeneral.SNMP_Data WriteSNMPLocation (string IPAddress, string readCommunity, string WriteCommunity, 
 			string Value)
 		{
+			Snmp snmpobj = null;
 			try {
-				Snmp snmpobj = new Snmp(false);
+				snmpobj = new Snmp(false);
 
 				UdpAddress addr1 = new UdpAddress(IPAddress);
 
@@ -100,6 +101,7 @@ namespace NSSnmpInfo
 				// The response is not inspected, so success here means only that Invoke did not
 				// throw.
 				Pdu resp1 = snmpobj.Invoke(pdu1, tgt1v1);
+				snmpobj.Dispose();
 
 				FGGeneral.SNMP_Data tempData = new FGGeneral.SNMP_Data();
 				tempData.StatusText = "SNMP Set Succesfully";
@@ -107,6 +109,7 @@ namespace NSSnmpInfo
 				return tempData;
 			} catch (Exception ex) {
 				Debug.WriteLine("Error in WriteSNMPLocation " + ex.Message);
+				snmpobj?.Dispose();
 				FGGeneral.SNMP_Data tempData = new FGGeneral.SNMP_Data();
 				// The exception message is appended so the caller sees why the set failed. Status
 				// false marks the failure.
@@ -125,8 +128,9 @@ namespace NSSnmpInfo
 		public FGGeneral.SNMP_Data WriteSNMPContact (string IPAddress, string readCommunity, string WriteCommunity, string Value)
 		{ 
 
+			Snmp snmpobj = null;
 			try {
-				Snmp snmpobj = new Snmp(false);
+				snmpobj = new Snmp(false);
 
 				UdpAddress addr1 = new UdpAddress(IPAddress);
 
@@ -139,6 +143,7 @@ namespace NSSnmpInfo
 				Vb vb = new Vb(queryOID, SysNameVal);
 				Pdu pdu1 = new Pdu(PduType.SetRequest, vb);
 				Pdu resp1 = snmpobj.Invoke(pdu1, tgt1v1);
+				snmpobj.Dispose();
 
 				FGGeneral.SNMP_Data tempData = new FGGeneral.SNMP_Data();
 				tempData.StatusText = "SNMP Set Succesfully";
@@ -146,6 +151,7 @@ namespace NSSnmpInfo
 				return tempData;
 			} catch (Exception ex) {
 				Debug.WriteLine("Error in WriteSNMPcontact " + ex.Message);
+				snmpobj?.Dispose();
 				FGGeneral.SNMP_Data tempData = new FGGeneral.SNMP_Data();
 				tempData.StatusText = "SNMP Failed to set value on device " + ex.Message;
 				tempData.Status = false;
@@ -162,8 +168,9 @@ namespace NSSnmpInfo
 		public FGGeneral.SNMP_Data WriteSNMPSysName (string IPAddress, string readCommunity, string WriteCommunity, 
 			string Value)
 		{
+			Snmp snmpobj = null;
 			try {
-				Snmp snmpobj = new Snmp(false);
+				snmpobj = new Snmp(false);
 
 				UdpAddress addr1 = new UdpAddress(IPAddress);
 
@@ -177,6 +184,7 @@ namespace NSSnmpInfo
 				Vb vb = new Vb(queryOID, SysNameVal);
 				Pdu pdu1 = new Pdu(PduType.SetRequest, vb);
 				Pdu resp1 = snmpobj.Invoke(pdu1, tgt1v1);
+				snmpobj.Dispose();
 
 				FGGeneral.SNMP_Data tempData = new FGGeneral.SNMP_Data();
 				tempData.StatusText = "SNMP Set Succesfully";
@@ -184,6 +192,7 @@ namespace NSSnmpInfo
 				return tempData;
 			} catch (Exception ex) {
 				Debug.WriteLine("Error in WriteSNMPSysName " + ex.Message);
+				snmpobj?.Dispose();
 				FGGeneral.SNMP_Data tempData = new FGGeneral.SNMP_Data();
 				tempData.StatusText = "SNMP Failed to set value on device " + ex.Message;
 				tempData.Status = false;
@@ -208,9 +217,10 @@ namespace NSSnmpInfo
 			FGGeneral.SNMP_DataType snmpValue)
 		{
 			FGGeneral.SNMP_Data outData = new FGGeneral.SNMP_Data();
+			Snmp snmpobj = null;
 
 			try {
-				Snmp snmpobj = new Snmp(false);
+				snmpobj = new Snmp(false);
 
 				UdpAddress addr1 = new UdpAddress(ipaddress);
 
@@ -268,6 +278,7 @@ namespace NSSnmpInfo
 					Pdu pdusetreq = new Pdu(PduType.SetRequest, vb);
 					Pdu resp1 = snmpobj.Invoke(pdusetreq, tgt1v1);
 				}
+				snmpobj.Dispose();
 				// Dropping the reference does not close the session by itself. It only releases
 				// this method's hold on it.
 				snmpobj = null;
@@ -279,6 +290,7 @@ namespace NSSnmpInfo
 				return outData;
 			} catch (Exception ex) {
 				Debug.WriteLine("Error in SNMPSet " + ex.Message);
+				snmpobj?.Dispose();
 				outData.Status = false;
 				// On failure, StatusText holds only the exception message.
 				outData.StatusText = ex.Message;
@@ -298,9 +310,10 @@ namespace NSSnmpInfo
 		public FGGeneral.SNMP_Data SNMPSetArray (string ipaddress, string writecommunity, int version, ArrayList snmpValues)
 		{
 			FGGeneral.SNMP_Data outData = new FGGeneral.SNMP_Data();
+			Snmp snmpobj = null;
 
 			try {
-				Snmp snmpobj = new Snmp(false);
+				snmpobj = new Snmp(false);
 
 				UdpAddress addr1 = new UdpAddress(ipaddress);
 
@@ -361,6 +374,7 @@ namespace NSSnmpInfo
 					Pdu pdusetreq = new Pdu(PduType.SetRequest, snmpvbs);
 					Pdu resp1 = snmpobj.Invoke(pdusetreq, tgt1v1);
 				}
+				snmpobj.Dispose();
 				snmpobj = null;
 
 				outData.Status = true;
@@ -370,6 +384,7 @@ namespace NSSnmpInfo
 				// This failure path writes to the console rather than the debug output, and its
 				// text names SNMPSet.
 				Console.WriteLine("Error in SNMPSet " + ex.Message);
+				snmpobj?.Dispose();
 				outData.Status = false;
 				outData.StatusText = ex.Message;
 				return outData;
@@ -390,14 +405,10 @@ namespace NSSnmpInfo
 			int timeout = 3000, int retry = 3)
 		{
 			FGGeneral.SNMP_Data outData = new FGGeneral.SNMP_Data();
-			// SnmpTarget.DefaultTimeout and DefaultRetries are static, so these values stay in
-			// force for every target built later in the process, not just this call. They are set
-			// before the target below is created so that it picks them up.
-			SnmpTarget.DefaultTimeout = timeout;
-			SnmpTarget.DefaultRetries = retry;
+			Snmp snmpobj = null;
 
 			try {
-				Snmp snmpobj = new Snmp(false);
+				snmpobj = new Snmp(false);
 
 				UdpAddress addr1 = new UdpAddress(ipaddress);
 
@@ -410,14 +421,14 @@ namespace NSSnmpInfo
 				}
 				Vb[] snmpvbs = new Vb[((snmpValues.Count - 1) + 1)];
 
-				// The same community string is passed as both read and write community.
-				CTarget tgt1v1 = new CTarget(addr1, snmpVer, writecommunity, writecommunity);
+				// The same community string is passed as both read and write community. The
+				// timeout and retries go to this target alone, not to the static defaults.
+				CTarget tgt1v1 = new CTarget(addr1, snmpVer, writecommunity, writecommunity, retry, timeout);
 				int sCounter = 0;
 				foreach (FGGeneral.SNMP_Data_Value item in snmpValues) {
 					Oid queryOID = new Oid(item.OID);
 
-					// There is no asn_ipaddress case here. An entry of that type, or of any other
-					// unmatched type, leaves its slot in snmpvbs null.
+					// An entry of an unmatched type leaves its slot in snmpvbs null.
 					switch (item.Datatype) {
 						case FGGeneral.SNMP_DataType.asn_int:
 							SnmpInt32 intval = new SnmpInt32(Conversions.ToInteger(item.Value));
@@ -446,6 +457,9 @@ namespace NSSnmpInfo
 							OctetStr ipvalocts = new OctetStr(ipval);
 							snmpvbs[sCounter] = new Vb(queryOID, ipvalocts);
 							break;
+						case FGGeneral.SNMP_DataType.asn_ipaddress:
+							snmpvbs[sCounter] = new Vb(queryOID);
+							break;
 					}
 					sCounter += 1;
 				}
@@ -466,6 +480,7 @@ namespace NSSnmpInfo
 							Debug.WriteLine(v.Value.ToString());
 						}
 					}
+					snmpobj.Dispose();
 					snmpobj = null;
 
 					outData.Status = true;
@@ -479,6 +494,7 @@ namespace NSSnmpInfo
 				return outData;
 			} catch (Exception ex) {
 				Debug.WriteLine("Error in SNMP GetArray Failed " + ex.Message);
+				snmpobj?.Dispose();
 				outData.Status = false;
 				outData.StatusText = ex.Message;
 				return outData;
@@ -508,6 +524,7 @@ namespace NSSnmpInfo
 				return outData;
 			} catch (Exception ex) {
 				Debug.WriteLine("");
+				ReturnErrorEvent?.Invoke("SNMPGetArrayToWalkData - SNMP " + ipaddress, ex.Message);
 			} 
 			return null;
 		}
@@ -528,8 +545,7 @@ namespace NSSnmpInfo
 		{
 			try {
 				List<FGGeneral.SNMP_Walk_Data> outData = new List<FGGeneral.SNMP_Walk_Data>();
-				// The timeout and retry arguments are not forwarded in this call.
-				var GetArr = SNMPGetNextArray(ipaddress, writecommunity, version, snmpValues);
+				var GetArr = SNMPGetNextArray(ipaddress, writecommunity, version, snmpValues, timeout, retry);
 				// Each element of GetArr is one Vb array. Their walk entries are appended in the
 				// order they arrive.
 				foreach (Vb[] item in GetArr) {
@@ -538,6 +554,7 @@ namespace NSSnmpInfo
 				return outData;
 			} catch (Exception ex) {
 				Debug.WriteLine("");
+				ReturnErrorEvent?.Invoke("SNMPGetNextArrayToWalkData - SNMP " + ipaddress, ex.Message);
 			} 
 			return null;
 		}

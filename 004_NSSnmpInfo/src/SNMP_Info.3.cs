@@ -80,7 +80,7 @@ namespace NSSnmpInfo
                         snmpValues.Add(myData);
                         myData = new SNMP_Data_Value("1.3.6.1.4.1.9.9.42.1.2.2.1.1." + IPSLA_Monitor.rttMonCtrlAdminIndex, SNMP_DataType.dtInt, IPSLA_Monitor.rttMonEchoAdminProtocol);
                         snmpValues.Add(myData);
-                        myData = new SNMP_Data_Value("1.3.6.1.4.1.9.9.42.1.2.2.1.3." + IPSLA_Monitor.rttMonCtrlAdminIndex, SNMP_DataType.dtStr, IPSLA_Monitor.rttMonCtrlAdminTag);
+                        myData = new SNMP_Data_Value("1.3.6.1.4.1.9.9.42.1.2.1.1.3." + IPSLA_Monitor.rttMonCtrlAdminIndex, SNMP_DataType.dtStr, IPSLA_Monitor.rttMonCtrlAdminTag);
                         snmpValues.Add(myData);
                         // UDP echo sends the target as a string column. The ICMP and jitter
                         // branches send it as an OID value in a different column.
@@ -228,8 +228,8 @@ namespace NSSnmpInfo
         }
         /// <summary>
         /// Tears down a monitor. It first writes 3 to the column at 9.1.10. It then sets the row
-        /// status to 2, notInService, and finally to 6, destroy. The results of these sets are not
-        /// checked, so true means only that no exception was thrown.
+        /// status to 2, notInService, and finally to 6, destroy. True means the device took the
+        /// destroy set; the results of the other sets are not checked.
         /// </summary>
         public bool clearSNMP_IPSLA_Monitor(string ipaddress, string readCommunity, string writeCommunity, int version, int monitorIndex)
         {
@@ -238,10 +238,10 @@ namespace NSSnmpInfo
             {
                 SNMPSet(ipaddress, writeCommunity, version, "1.3.6.1.4.1.9.9.42.1.2.9.1.10." + monitorIndex, 3, SNMP_DataType.dtInt);
                 SNMPSet(ipaddress, writeCommunity, version, "1.3.6.1.4.1.9.9.42.1.2.1.1.9." + monitorIndex, 2, SNMP_DataType.dtInt);
-                SNMPSet(ipaddress, writeCommunity, version, "1.3.6.1.4.1.9.9.42.1.2.1.1.9." + monitorIndex, 6, SNMP_DataType.dtInt);
+                SNMP_Data response = SNMPSet(ipaddress, writeCommunity, version, "1.3.6.1.4.1.9.9.42.1.2.1.1.9." + monitorIndex, 6, SNMP_DataType.dtInt);
                 // The config is saved so the removal persists across a reload.
                 CiscoSaveRunningConfig(ipaddress, readCommunity, writeCommunity, version);
-                functionReturnValue = true;
+                functionReturnValue = response.Status;
             }
             catch (Exception exc)
             {
@@ -258,10 +258,11 @@ namespace NSSnmpInfo
         public string SNMPGet(string ipaddress, string readcommunity, int version, string OID, int Timeout = 5000)
         {
             string functionReturnValue = "";
+            Snmp snmp = null;
 
             try
             {
-                var snmp = new Snmp(false);
+                snmp = new Snmp(false);
                 var udpAddr = new UdpAddress(ipaddress);
                 SnmpVersion eVersion = default(SnmpVersion);
                 // Only versions 1 and 2 are mapped. Any other number leaves the enum at its
@@ -297,14 +298,15 @@ namespace NSSnmpInfo
             catch (Exception ex)
             {
                 Debug.WriteLine("Error in SNMPGet " + ex.Message);
+                snmp?.Dispose();
                 functionReturnValue = "";
             }
 
             return functionReturnValue;
         }
         /// <summary>
-        /// Polls the monitor's latest result every 60 seconds. Each pass reads the sense column
-        /// first and then the completion value.
+        /// Reads the monitor's latest result once: the sense column first and then the completion
+        /// value. Polling again is up to the caller.
         /// </summary>
         public SNMP_Data readLatestIPSLA_MonitorValue(string ipaddress, string readcommunity, int version, int MonitorIndex)
         {
@@ -340,9 +342,10 @@ namespace NSSnmpInfo
                         retVal.DataLoss = 100;
                         Debug.WriteLine("Value Lost " + retVal.Value);
                     }
+                    functionReturnValue = retVal;
+                    break;
 
-                    // There is a one-minute pause between polls so the device is not queried
-                    // faster than a monitor is likely to produce new results.
+                    // Not reached: the loop ends after its first pass, so no call waits here.
                     System.Threading.Thread.Sleep(60000);
                 }
             }

@@ -19,15 +19,15 @@ namespace NSSnmpInfo
         }
 
         /// <summary>
-        /// Sends one GetNext request for all the given OIDs. The list holds the returned Vb array;
-        /// errors are thrown to the caller.
+        /// Sends one GetNext request for all the given OIDs, with timeout and retry as SNMPGetArray.
+        /// The list holds the returned Vb array; errors are thrown to the caller.
         /// </summary>
-        public ArrayList SNMPGetNextArray(string ipaddress, string community, int version, ArrayList snmpValues)
+        public ArrayList SNMPGetNextArray(string ipaddress, string community, int version, ArrayList snmpValues, int timeout = 3000, int retry = 3)
         {
             var snmpvbs = new List<Vb>();
             foreach (SNMP_Data_Value item in snmpValues)
                 snmpvbs.Add(new Vb(new Oid(item.OID)));
-            var target = new CTarget(new UdpAddress(ipaddress), version == 2 ? SnmpVersion.Ver2 : SnmpVersion.Ver1, community, community);
+            var target = new CTarget(new UdpAddress(ipaddress), version == 2 ? SnmpVersion.Ver2 : SnmpVersion.Ver1, community, community, retry, timeout);
             var snmpobj = new Snmp(false);
             try
             {

@@ -152,6 +152,15 @@ namespace GartaDor.Tests
         }
 
         [Fact]
+        public void ServerGetArrayTakesAnIpAddressEntry()
+        {
+            // ipAdEntAddr of the loopback address
+            var values = new List<SNMP_Data_Value> { new SNMP_Data_Value("1.3.6.1.2.1.4.20.1.1.127.0.0.1", SNMP_DataType.asn_ipaddress, null) };
+            var rows = agent.NetworkAgentSNMPgetArray(Ip, values, Cred(2), 2000);
+            Assert.Equal("127.0.0.1", rows.Single().Value);
+        }
+
+        [Fact]
         public void ServerGetNextArrayAnswersTheFollowingOids()
         {
             var values = new List<SNMP_Data_Value> { new SNMP_Data_Value("1.3.6.1.2.1.1.1", SNMP_DataType.asn_str, null), new SNMP_Data_Value(SysUpTime, SNMP_DataType.asn_str, null) };
@@ -369,6 +378,19 @@ namespace GartaDor.Tests
                 ".1.3.6.1.4.1.9.9.42.1.2.1.1.9.3 integer 6",
                 ".1.3.6.1.4.1.9.2.1.54.0 integer 1"
             }, sets);
+
+            // a UDP echo monitor's tag goes to the same tag column
+            monitor.rttMonEchoAdminProtocol = IPSLA_RTT_Monitor_Protocols.udpEcho;
+            monitor.rttMonEchoAdminTartgetAddressString = "10.0.0.9";
+            sets = NewSets(() => created = info.setSNMP_IPSLA_Monitor(Ip, "public", "private", 2, monitor));
+            Assert.True(created.Status, created.StatusText);
+            Assert.Contains(".1.3.6.1.4.1.9.9.42.1.2.1.1.3.3 string gw-check", sets);
+
+            // monitor 3 has no latest result on the device: one read, returned as a lost sample
+            var read = System.Threading.Tasks.Task.Run(() => info.readLatestIPSLA_MonitorValue(Ip, "public", 2, 3));
+            Assert.True(read.Wait(20000), "readLatestIPSLA_MonitorValue did not return");
+            Assert.False(read.Result.Status);
+            Assert.Equal(100, read.Result.DataLoss);
         }
 
         [Fact]
