@@ -1,5 +1,5 @@
 // Stand-in for Lextm.SharpSnmpLib (SNMP client library, no registry here serves it): only the members
-// that 002_GartaDor/src/CallBackEvtelinNetworkAgent.cs calls, speaking SNMP v1/v2c through SnmpEngine.cs.
+// that src/GartaDor/CallBackEvtelinNetworkAgent.cs calls, speaking SNMP v1/v2c through SnmpEngine.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;

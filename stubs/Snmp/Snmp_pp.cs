@@ -1,5 +1,5 @@
 // Stand-in for Org.Snmp.Snmp_pp (SNMP client library, no registry here serves it): only the members that
-// 004_NSSnmpInfo/src/*.cs calls, speaking SNMP v1/v2c with community targets through SnmpEngine.cs.
+// src/NSSnmpInfo/*.cs calls, speaking SNMP v1/v2c with community targets through SnmpEngine.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
