@@ -1,320 +1,454 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Configuration.Install;
-using System.ServiceProcess;
-using System.ServiceModel;
-using FGGeneral;
-using System.DirectoryServices.Protocols;
-using System.DirectoryServices;
-using System.ServiceModel.Description;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.CompilerServices;
-using ICSharpCode.SharpZipLib.Zip;
 using System.Diagnostics;
-using NSWCF3;
-using NSSnmpInfo;
+using System.Linq;
+using System.ServiceProcess;
 using System.Threading;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using System.ComponentModel.Design;
+using Microsoft.VisualBasic;
 
 namespace GartaDor
 {
-    public class MacClass
+    /// <summary>
+    /// Service host. The actual work runs in Startup.StartGartaDorWorkerThread.
+    /// </summary>
+    public class GartaDor : ServiceBase
     {
-        public MacClass()
+        private System.ComponentModel.IContainer components;
+
+        public GartaDor()
         {
-        }
-    }
-    [global::Microsoft.VisualBasic.CompilerServices.StandardModule]
-    sealed class mddefaults
-    {
-        public static void StartAgentServices()
-        {
+            InitializeComponent();
+            mddefaults.initDebugEventlog();
+
+
         }
 
-
-
-        public static EventLog DebugEventlog = new EventLog();
-
-
-
-        /// <summary>
-        /// Creates the event log for debug info.
-        /// </summary>
-        public static void initDebugEventlog()
+        protected override void Dispose(bool disposing)
         {
             try
             {
-                // Checking and creating an event source needs admin rights. If that fails, the
-                // error is only written to debug output and the log stays without a source.
-                if (!EventLog.SourceExists("GartaDor"))
-                    EventLog.CreateEventSource("GartaDor", "Application");
-                DebugEventlog.Source = "GartaDor";
-                DebugEventlog.Log = "Application";
+                if (disposing && components != null)
+                    components.Dispose();
             }
-            catch (Exception ex)
+            finally
             {
-                Debug.WriteLine("Error in initDebugEventLog " + ex.Message);
+                base.Dispose(disposing);
             }
         }
 
-        #region "properties"
-
-        public static bool isRunning;
-        public static int reconnectTimerInterval;
-        public static System.Threading.Timer reconnectTimer;
-
-
-        public static NetworkAgentConfigurationClass AgentConfiguration;
-
-        public static string LocalMacAddress;
-        public static string LocalIP;
-
-
-        #endregion
-
-
-        #region "Management Server Communication"
-        /// <summary>
-        /// Creates the reconnect timer to Mangement Server
-        /// </summary>
-        public static void InitReconnectTimer()
+        protected override void OnStart(string[] args)
         {
-            // If the configuration is null or ReconnectTime is out of range, the error is only
-            // logged and no timer is created, so later Change calls in StartReconnect would fail.
+
             try
             {
-                // we'll check the connection all the time
 
-                reconnectTimerInterval = (int)System.Math.Round(new TimeSpan(0, 0, AgentConfiguration.ReconnectTime).TotalMilliseconds);
-
-                // The first check fires 10 seconds after start and then repeats every
-                // ReconnectTime seconds, e.g. 30 gives 30000 ms. With an interval of 0 the timer
-                // fires only once until StartReconnect re-arms it.
-                reconnectTimer = new System.Threading.Timer(StartReconnect, null, 10000, reconnectTimerInterval);
+                // The worker is queued so OnStart returns at once. Blocking here would exceed the
+                // service control manager's start timeout. Exceptions inside the worker are not
+                // caught by this block.
+                ThreadPool.QueueUserWorkItem(a => Startup.StartGartaDorWorkerThread());
             }
-            catch (Exception ex)
+            catch (Exception e)
             {
-                Debug.WriteLine("Error in InitServicetimer " + ex.Message);
+                EventLog.WriteEntry("GartaDor", "OnStart Error " + e.Message.ToString(), EventLogEntryType.Error, 101);
             }
-
-
 
         }
 
+        protected override void OnStop()
+        {
+
+            try
+            {
+
+            }
+            catch (Exception e)
+            {
+            }
+
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode()]
+        private void InitializeComponent()
+        {
+            components = new System.ComponentModel.Container();
+            this.ServiceName = "GartaDor";
+        }
+
+        System.Threading.Thread t;
         /// <summary>
-        /// Starts the reconnect loop to Management Server
+        /// Interactive runs handle -i and -u case-insensitively, and any other argument only prints
+        /// usage. With no argument, usage is printed and the worker then runs on the console
+        /// thread. Non-interactive runs hand the service to the service manager, which calls OnStart.
         /// </summary>
-        public static void StartReconnect(object State)
+        [MTAThread]
+        [System.Diagnostics.DebuggerNonUserCode()]
+        public static void Main()
         {
             try
             {
-                Debug.WriteLine(System.DateTime.Now.ToString() + " StartReconnect Called");
-
-                // A port of zero or less falls back to 3898, and that value is written back into
-                // the configuration.
-                if (AgentConfiguration.Port <= 0)
-                    AgentConfiguration.Port = 3898;
-
-                // check if already connected
-                if (wcfNetworkAgentClient.AgentConnected == false)
+                if ((System.Environment.UserInteractive))
                 {
-                    Debug.WriteLine(System.DateTime.Now.ToString() + " Trying Reconnect to server : " + AgentConfiguration.ManagementServer);
-                    // change timer so that no new callback will be called while creating the connection
-                    reconnectTimer.Change(Timeout.Infinite, Timeout.Infinite);
-
-                    //if no mangementserver is configured, try to resolve it from the domain
-
-                    if (string.IsNullOrWhiteSpace(AgentConfiguration.ManagementServer))
+                    if ((System.Environment.GetCommandLineArgs().Count() > 1))
                     {
-                        var properties = IPGlobalProperties.GetIPGlobalProperties();
-                        if (!string.IsNullOrEmpty(properties.DomainName))
+                        // Only the first argument is read; any further arguments are ignored.
+                        String cmdType = System.Environment.GetCommandLineArgs()[1].ToString();
+                        switch (Strings.LCase(cmdType))
                         {
-                            // try to resolve ip
-                            string dnsaddress = NetworkFunctions.GetIPaddressFromDNS("EVTELIN-NETWORKAGENT." + properties.DomainName);
-                            // A single space is stored when the lookup fails; it counts as no
-                            // server, so the next attempt looks the name up again.
-                            if (string.IsNullOrEmpty(dnsaddress))
-                                AgentConfiguration.ManagementServer = " ";
-                            else
-                            {
-                                // The server is stored by its DNS name, not the resolved address,
-                                // so later connects resolve the name again.
-                                AgentConfiguration.ManagementServer = "EVTELIN-NETWORKAGENT." + properties.DomainName;
-                            }
-                        }
-                        else
-                        {
-                            AgentConfiguration.ManagementServer = " ";
-                        }
-                    }
+                            case "-i":
+                                {
+                                    if ((InstallService("GartaDor")))
+                                    {
+                                        Console.WriteLine("GartaDor Installed as a Service");
+                                    }
+                                    else
+                                    {
+                                        Console.WriteLine("Could not GartaDor Installed as a Service");
+                                    }
+                                    break;
+                                }
 
-                    if (wcfNetworkAgentClient.connectToServer(AgentConfiguration.ManagementServer, AgentConfiguration.Port.ToString()) == false)
-                    {
-                        wcfNetworkAgentClient.AgentConnected = false;
-                        // set callback for later
-                        reconnectTimer.Change(10000, reconnectTimerInterval);
+                            case "-u":
+                                {
+                                    if ((IsInstalled("GartaDor")))
+                                    {
+                                        if ((UninstallService("GartaDor")))
+                                        {
+                                            Console.WriteLine("GartaDor Uninstalled");
+                                        }
+                                        else
+                                        {
+                                            Console.WriteLine("Could not Uninstall GartaDor");
+                                        }
+                                    }
+                                    else
+                                    {
+                                        Console.WriteLine("Could not Uninstall GartaDor, service not installed");
+                                    }
+                                    break;
+                                }
+
+                            default:
+                                {
+                                    ShowConsoleOutput();
+                                    break;
+                                }
+
+                        }
+
                     }
                     else
                     {
-                        // A successful connect with no client object still counts as disconnected,
-                        // and the next attempt comes on the timer.
-                        if ((wcfNetworkAgentClient.nsClient == null))
-                        {
-                            wcfNetworkAgentClient.AgentConnected = false;
-                            // set callback for later
-                            reconnectTimer.Change(10000, reconnectTimerInterval);
-                            return;
-                        }
-
-                        wcfNetworkAgentClient.AgentConnected = true;
-                        // set callback for later health check
-                        reconnectTimer.Change(10000, reconnectTimerInterval);
+                        ShowConsoleOutput();
+                        Startup.StartGartaDorWorkerThread();
                     }
-
                 }
                 else
                 {
-                    // When connected but no agent ID has been assigned yet, a server-time call
-                    // serves as a keep-alive.
-                    if (string.IsNullOrEmpty(AgentConfiguration.NetworkAgentID))
-                        wcfNetworkAgentClient.nsClient.NetworkAgentGetServerTime();
-                    else
-                    {
-                        // With an ID present and a device ID still awaited, the connection is
-                        // dropped and marked disconnected, so the next tick reconnects from
-                        // scratch.
-                        if ((wcfNetworkAgentClient.WaitingForDeviceID))
-                        {
-                            // clear connection....
-                            wcfNetworkAgentClient.CloseAgentConnection();
-                            wcfNetworkAgentClient.WaitingForDeviceID = false;
-                            wcfNetworkAgentClient.AgentConnected = false;
-                        }
-                        // Mono has no reliable sessions, whose keep-alives fault the channel when
-                        // the server goes away, so the server time is asked there as well.
-                        else if (wcfNetworkAgentClient.newBinding.ReliableSession == null)
-                            wcfNetworkAgentClient.nsClient.NetworkAgentGetServerTime();
-                    }
-
+                    ServiceBase.Run(new GartaDor());
                 }
+            }
+            catch (Exception e)
+            {
+                // Event id 102 marks failures in Main; OnStart uses 101, and uninstall uses 301
+                // and 302.
+                EventLog.WriteEntry("GartaDor", "Error in Main " + e.Message.ToString(), EventLogEntryType.Error, 102);
+            }
 
-            }
-            catch (EndpointNotFoundException ex)
-            {
-                Debug.WriteLine(System.DateTime.Now.ToString() + " Error in StartReconnect " + ex.Message);
-                wcfNetworkAgentClient.AgentConnected = false;
-            }
-            catch (FaultException ex)
-            {
-                Debug.WriteLine(System.DateTime.Now.ToString() + " Error in StartReconnect : Fault " + ex.Message);
-                wcfNetworkAgentClient.AgentConnected = false;
-            }
-            catch (CommunicationException ex)
-            {
-                Debug.WriteLine(System.DateTime.Now.ToString() + " Error in StartReconnect " + ex.Message);
-                wcfNetworkAgentClient.AgentConnected = false;
-            }
-            catch (Exception ex)
-            {
-                Debug.WriteLine(System.DateTime.Now.ToString() + " Error in StartReconnect " + ex.Message);
-                // Under Mono a lost server shows here (a timeout or an IOException), not as a fault.
-                wcfNetworkAgentClient.AgentConnected = false;
-            }
         }
 
-        #endregion "Management Server Communication"
+        public static void ShowConsoleOutput()
 
-
-        #region "Local Network Discovery"
-
-
-        /// <summary>
-        /// Gets the Default Network Interface
-        /// </summary>
-        public static NetworkInterface GetDefaultNetworkInterface()
         {
             try
             {
-                NetworkInterface[] AllInterfaces;
-                AllInterfaces = NetworkInterface.GetAllNetworkInterfaces();
-                if (!((AllInterfaces == null)))
+
+                Console.WriteLine("Evtelin Network Agent");
+                Console.WriteLine("GartaDor -i : Install Service");
+                Console.WriteLine("GartaDor -u : UnInstall Service");
+                if ((IsInstalled("GartaDor")))
                 {
-                    foreach (var IntInterface in AllInterfaces)
+                    Console.WriteLine("Evtelin Network Agent, already installed !");
+                }
+                else
+                {
+                    Console.WriteLine("Evtelin Network Agent, is not installed !");
+                }
+
+            }
+            catch (Exception e)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Returns true without reinstalling when the service already exists. Install, Commit and
+        /// Rollback share one state dictionary, so Rollback can undo the steps Install completed.
+        /// An install failure returns false, while errors outside that block surface as
+        /// ArgumentException.
+        /// </summary>
+        public static bool InstallService(String ServiceName)
+        {
+            try
+            {
+                if ((IsInstalled(ServiceName)))
+                {
+                    return true;
+                }
+
+                using (AssemblyInstaller Installer = GetInstaller())
+                {
+                    System.Collections.IDictionary state = new Hashtable();
+                    try
                     {
-                        if ((IntInterface.OperationalStatus == OperationalStatus.Up) && IntInterface.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                        Installer.Install(state);
+                        Installer.Commit(state);
+                        return true;
+                    }
+                    catch (Exception e)
+                    {
+                        try
                         {
-                            return IntInterface;
+                            Installer.Rollback(state);
+                            return false;
+                        }
+                        catch (Exception ex)
+                        {
+                            return false;
                         }
                     }
                 }
+            }
+            catch (Exception e)
+            {
+                throw new System.ArgumentException("Exception Occured in InstallService");
+            }
+        }
 
+
+        /// <summary>
+        /// Returns false when the service is not installed. An uninstall failure is logged and then
+        /// rethrown as ArgumentException, whereas InstallService returns false for an install
+        /// failure.
+        /// </summary>
+        public static bool UninstallService(string ServiceName)
+        {
+            try
+            {
+                if ((IsInstalled(ServiceName) == false))
+                {
+                    return false;
+                }
+
+                using (AssemblyInstaller Installer = GetInstaller())
+                {
+                    System.Collections.IDictionary state = new Hashtable();
+                    try
+                    {
+                        Installer.Uninstall(state);
+                        return true;
+                    }
+                    catch (Exception e)
+                    {
+                        EventLog.WriteEntry("GartaDor", "Uninstall Services Failed " + e.Message.ToString(), EventLogEntryType.Error, 301);
+
+                        throw;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                EventLog.WriteEntry("GartaDor", "Uninstall Services Failed - Main" + e.Message.ToString(), EventLogEntryType.Error, 302);
+
+                throw new System.ArgumentException("Exception Occured in UninstallService");
+            }
+
+        }
+
+        public static AssemblyInstaller GetInstaller()
+        {
+            try
+            {
+                // There is no command line, so the installer runs with no extra options.
+                // UseNewContext makes each call create a fresh install context.
+                AssemblyInstaller installer = new AssemblyInstaller(typeof(GartaDor).Assembly, null);
+                installer.UseNewContext = true;
+                return installer;
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Debug.WriteLine("");
                 return null;
             }
-            catch (Exception)
+        }
+
+        /// <summary>
+        /// Returns false when the service is missing or its status cannot be read.
+        /// </summary>
+        public static bool IsRunning(String ServiceName)
+        {
+            try
+            {
+                using (System.ServiceProcess.ServiceController controller = new System.ServiceProcess.ServiceController(ServiceName))
+                {
+                    if ((IsInstalled(ServiceName) == false))
+                        return false;
+                    return (controller.Status == ServiceControllerStatus.Running);
+                }
+            }
+            catch (Exception e)
+            {
+                return false;
+            }
+        }
+
+
+        /// <summary>
+        /// Constructing a ServiceController does not contact the service manager; reading Status
+        /// does, and it throws for an unknown name. A readable status is therefore taken to mean
+        /// the service is installed.
+        /// </summary>
+        public static bool IsInstalled(String ServiceName)
+        {
+            try
+            {
+                using (System.ServiceProcess.ServiceController controller = new System.ServiceProcess.ServiceController(ServiceName))
+                {
+                    try
+                    {
+                        ServiceControllerStatus status = controller.Status;
+                    }
+                    catch (Exception e)
+                    {
+                        return false;
+                    }
+                    return true;
+                }
+            }
+            catch (Exception e)
+            {
+                return false;
+            }
+        }
+
+
+        /// <summary>
+        /// Does nothing when the service is not installed. Waits up to 10 seconds for Stopped. A
+        /// timeout or any other error surfaces as ArgumentException.
+        /// </summary>
+        public static void StopWindowsService(string ServiceName)
+        {
+            try
+            {
+                if ((IsInstalled(ServiceName) == false))
+                {
+                    return;
+                }
+                using (System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController(ServiceName))
+                {
+                    try
+                    {
+                        if ((service.Status == ServiceControllerStatus.Stopped))
+                        {
+                        }
+                        else
+                        {
+                            service.Stop();
+                            service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(10));
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        throw;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                throw new System.ArgumentException("Exception Occured in StopWindowsService");
+            }
+        }
+
+        /// <summary>
+        /// Does nothing when the service is not installed. Waits up to 10 seconds for Running. A
+        /// timeout or any other error surfaces as ArgumentException.
+        /// </summary>
+        public static void StartWindowsService(string ServiceName)
+        {
+            try
+            {
+                if ((IsInstalled(ServiceName) == false))
+                {
+                    return;
+                }
+
+                using (System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController(ServiceName))
+                {
+                    try
+                    {
+                        if ((service.Status == ServiceControllerStatus.Running))
+                        {
+                        }
+                        else
+                        {
+                            service.Start();
+                            service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(10));
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        throw;
+                    }
+                }
+            }
+
+            catch (Exception e)
+            {
+                throw new System.ArgumentException("Exception Occured in StartWindowsService");
+            }
+
+        }
+
+        /// <summary>
+        /// Checks installation by listing every service and matching the name GartaDor with a
+        /// case-sensitive ordinal comparison.
+        /// </summary>
+        private bool IsServiceInstalled()
+        {
+            try
+            {
+                System.ServiceProcess.ServiceController[] services = System.ServiceProcess.ServiceController.GetServices();
+                var service = getServiceByName(services, "GartaDor");
+                if ((service is object))
+                    return true;
+
+                return false;
+            }
+            catch (Exception e)
+            {
+                return false;
+            }
+        }
+
+        private System.ServiceProcess.ServiceController getServiceByName(System.ServiceProcess.ServiceController[] Services, string ServiceName)
+        {
+            try
+            {
+                foreach (System.ServiceProcess.ServiceController service in Services)
+                {
+                    if (string.CompareOrdinal(service.ServiceName, ServiceName) == 0)
+                    {
+                        return service;
+                    }
+                }
+                return null;
+            }
+            catch (Exception e)
             {
                 return null;
             }
         }
-
-
-        /// <summary>
-        /// Gets the IP Address from the Network Interface
-        /// </summary>
-        public static string GetIPAddressFromDefaultNetworkInterface(NetworkInterface NetInterface)
-        {
-            try
-            {
-                if ((NetInterface == null))
-                    return "";
-                IPInterfaceProperties IpProperties;
-                IpProperties = NetInterface.GetIPProperties();
-                if ((IpProperties != null))
-                {
-                    if ((IpProperties.UnicastAddresses != null))
-                    {
-                        foreach (var Address in IpProperties.UnicastAddresses)
-                        {
-                            if (Address.Address.AddressFamily == AddressFamily.InterNetwork)
-                            {
-                                return Address.Address.ToString();
-                            }
-                        }
-                    }
-                }
-
-                return "";
-            }
-            catch (Exception)
-            {
-                return "";
-            }
-        }
-
-        /// <summary>
-        /// Gets the Mac Address from the network interface
-        /// </summary>
-        public static string GetMacAddressFromDefaultNetworkInterface(NetworkInterface NetInterface)
-        {
-            try
-            {
-                if ((NetInterface == null))
-                    return "";
-                PhysicalAddress MacAddr;
-                MacAddr = NetInterface.GetPhysicalAddress();
-                // PhysicalAddress.ToString gives uppercase hex with no separators, e.g.
-                // 001A2B3C4D5E, or an empty string for an interface without a hardware address.
-                return MacAddr.ToString();
-
-            }
-            catch (Exception)
-            {
-                return "";
-            }
-        }
-        #endregion
-
     }
 }
