@@ -785,7 +785,7 @@ namespace GartaDor
         {
             try
             {
-                return NetworkFunctions.GetDNSNAme(IPAddress);
+                return NetworkFunctions.GetDNSName(IPAddress);
             }
 
             catch (Exception ex)

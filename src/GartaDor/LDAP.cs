@@ -79,7 +79,7 @@ namespace GartaDor
 					// For LDAPS, the server certificate is accepted only when an X509Chain can be
 					// built for it and it is issued for Hostname. Any exception during that check
 					// counts as rejection.
-					ldConnection.SessionOptions.VerifyServerCertificate = (LdapConnection Connection, X509Certificate Certificate) => Conversions.ToBoolean(VerifiyCertificate(Connection, Certificate));
+					ldConnection.SessionOptions.VerifyServerCertificate = (LdapConnection Connection, X509Certificate Certificate) => Conversions.ToBoolean(VerifyCertificate(Connection, Certificate));
 				}
 
 				// Basic bind sends the username and password as given. Domain travels only inside
@@ -192,27 +192,27 @@ namespace GartaDor
 			}
 		}
 
-		public static object VerifiyCertificate(LdapConnection Connection, X509Certificate certificate)
+		public static object VerifyCertificate(LdapConnection Connection, X509Certificate certificate)
 		{
-			bool VerifiyCertificateRet = default;
+			bool VerifyCertificateRet = default;
 			try
 			{
 				using (var Chain = new X509Chain())
 				{
 					// Chain.Build uses the default chain policy. It returns false for an untrusted
 					// or incomplete chain rather than throwing.
-					VerifiyCertificateRet = Chain.Build(new X509Certificate2(certificate)) && MatchesServerName(Connection, certificate);
+					VerifyCertificateRet = Chain.Build(new X509Certificate2(certificate)) && MatchesServerName(Connection, certificate);
 				}
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
 				System.Exception _Exception = ex;
-				VerifiyCertificateRet = false;
+				VerifyCertificateRet = false;
 				ProjectData.ClearProjectError();
 			}
 
-			return VerifiyCertificateRet;
+			return VerifyCertificateRet;
 		}
 
 		// As the default validation does, the certificate must be issued for the server connected to:

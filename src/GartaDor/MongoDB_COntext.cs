@@ -115,7 +115,7 @@ namespace GartaDor
                         // If parsing fails it returns null, and InsertOne with null then throws.
                         // That is caught below, so the raw copy is kept and the parsed copy is
                         // not.
-                        _FirepowerCollection.InsertOne(ParseFirepowerEent(Syslog, Syslog.ToString()));
+                        _FirepowerCollection.InsertOne(ParseFirepowerEvent(Syslog, Syslog.ToString()));
                     }
                 }
             }
@@ -132,7 +132,7 @@ namespace GartaDor
         /// returns null when the text is empty or when parsing throws; the document is built up and
         /// only handed back once every pair has been processed.
         /// </summary>
-        private BsonDocument ParseFirepowerEent(SyslogPacket Syslog, string inEvent)
+        private BsonDocument ParseFirepowerEvent(SyslogPacket Syslog, string inEvent)
         {
             BsonDocument b = null;
             BsonDocument EventDoc = new BsonDocument();

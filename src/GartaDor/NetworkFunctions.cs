@@ -255,7 +255,7 @@ namespace GartaDor
         /// With an address string, Dns.GetHostEntry performs a reverse lookup. Returns the host
         /// name, or "" when no addresses come back or the lookup throws.
         /// </summary>
-        public static String GetDNSNAme(String IPAddress)
+        public static String GetDNSName(String IPAddress)
         {
             System.Net.IPHostEntry iphost;
             try
@@ -289,7 +289,7 @@ namespace GartaDor
 
         /// <summary>
         /// Returns the first IPv4 address as text. Returns null when the lookup yields only IPv6
-        /// addresses or throws, unlike GetDNSNAme, which returns "".
+        /// addresses or throws, unlike GetDNSName, which returns "".
         /// </summary>
         public static String GetIPaddressFromDNS(string DNSName)
         {

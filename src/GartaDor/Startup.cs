@@ -24,7 +24,7 @@ namespace GartaDor
     static class Startup
     {
         public static string AgentPath;
-        public static string AgentUniqeID;
+        public static string AgentUniqueID;
         public static string LogPath;
         public static FGGeneral.LogfileLogging Logger;
         public static MongoDB_COntext Mongo;

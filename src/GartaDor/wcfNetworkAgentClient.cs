@@ -17,7 +17,7 @@ namespace GartaDor
         public static ICallBackEvtelinNetworkAgent callback;
         public static DuplexChannelFactory<IEvtelinNetworkAgent> factory;
         public static IEvtelinNetworkAgent nsClient;
-        public static InstanceContext conText;
+        public static InstanceContext context;
         public static NetTcpBinding newBinding = new NetTcpBinding();
         public static bool WaitingForDeviceID;
 
@@ -37,12 +37,12 @@ namespace GartaDor
                 epAddress = null;
                 factory = null;
                 nsClient = null;
-                conText = null;
+                context = null;
 
                 mddefaults.AgentConfiguration.ManagementServer = Server;
 
                 epAddress = new EndpointAddress("net.tcp://" + Server + ":" + ServerPort + "/NetworkAgentService");
-                conText = new InstanceContext(new CallBackEvtelinNetworkAgent());
+                context = new InstanceContext(new CallBackEvtelinNetworkAgent());
                 {
                     // Mono's NetTcpBinding has no reliable sessions (ReliableSession is null there).
                     if (newBinding.ReliableSession != null)
@@ -61,7 +61,7 @@ namespace GartaDor
                     newBinding.Security.Mode = SecurityMode.None;
                     newBinding.TransferMode = TransferMode.Buffered;
                 }
-                factory = new DuplexChannelFactory<IEvtelinNetworkAgent>(conText, newBinding, epAddress);
+                factory = new DuplexChannelFactory<IEvtelinNetworkAgent>(context, newBinding, epAddress);
                 // Under Mono a callback behaviour on the client endpoint makes CreateChannel throw
                 // NotImplementedException, so it is added only on .NET Framework.
                 if (Type.GetType("Mono.Runtime") == null)
@@ -85,7 +85,7 @@ namespace GartaDor
                     ((ICommunicationObject)nsClient).Closed += new EventHandler(ClientChannelClosed);
                     if (!string.IsNullOrEmpty(mddefaults.AgentConfiguration.NetworkAgentID))
                     {
-                        if (nsClient.NetworkAgentLogon(mddefaults.AgentConfiguration.NetworkAgentID, getUniqeID()) == true)
+                        if (nsClient.NetworkAgentLogon(mddefaults.AgentConfiguration.NetworkAgentID, getUniqueID()) == true)
                         {
                             Debug.WriteLine(DateTime.Now.ToString() + " Connected to server " + mddefaults.AgentConfiguration.ManagementServer);
                             AgentConnected = true;
@@ -93,7 +93,7 @@ namespace GartaDor
                     }
                     else
                     {
-                        nsClient.NetworkAgentConnectFirstTime(GetLocalFQDN(), mddefaults.AgentConfiguration.AgentIP, getUniqeID());
+                        nsClient.NetworkAgentConnectFirstTime(GetLocalFQDN(), mddefaults.AgentConfiguration.AgentIP, getUniqueID());
                         WaitingForDeviceID = true;
                         Debug.WriteLine(DateTime.Now.ToString() + " Connected to server AgentConnect First Time" + mddefaults.AgentConfiguration.ManagementServer);
                     }
@@ -142,7 +142,7 @@ namespace GartaDor
 
        
 
-        public static string getUniqeID()
+        public static string getUniqueID()
         {
 
             try
@@ -186,7 +186,7 @@ namespace GartaDor
                     epAddress = null;
                     factory = null;
                     nsClient = null;
-                    conText = null;
+                    context = null;
                 }
             }
             catch (Exception ex)

@@ -119,7 +119,7 @@ namespace GartaDor.Tests
             var certificate = store.Certificates.Find(X509FindType.FindBySubjectName, "ISRG Root X1", false)[0];
             var connection = new LdapConnection(new LdapDirectoryIdentifier("127.0.0.1", Port), new NetworkCredential());
 
-            Assert.False((bool)LDAP.VerifiyCertificate(connection, certificate));
+            Assert.False((bool)LDAP.VerifyCertificate(connection, certificate));
         }
     }
 }
