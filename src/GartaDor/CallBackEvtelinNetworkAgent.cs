@@ -36,7 +36,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return "No Information";
             }
@@ -58,7 +57,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return null;
             }
@@ -76,9 +74,6 @@ namespace GartaDor
             var W = new List<SNMP_Walk_Data>();
             try
             {
-                var SNMPData = new SNMP_Data();
-                var SW = new Stopwatch();
-
                 foreach (var NextValue in SNMPValues)
                     Variables.Add(NextValue);
 
@@ -89,13 +84,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
-                // The SNMP_Data built here is never returned, so the error text does not reach the
-                // caller.
-                var SNMPData = new SNMP_Data();
-
-                SNMPData.MonitorStatus = false;
-                SNMPData.StatusText = ex1.Message.ToString();
                 ProjectData.ClearProjectError();
                 return null;
             }
@@ -116,8 +104,6 @@ namespace GartaDor
             var W = new List<SNMP_Walk_Data>();
             try
             {
-                var SNMPData = new SNMP_Data();
-
                 foreach (var NextValue in SNMPValues)
                     Variables.Add(NextValue);
 
@@ -128,10 +114,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
-                var SNMPData = new SNMP_Data();
-                SNMPData.MonitorStatus = false;
-                SNMPData.StatusText = ex1.Message.ToString();
                 ProjectData.ClearProjectError();
             }
 
@@ -191,8 +173,8 @@ namespace GartaDor
                 if (!Information.IsNothing(Reply))
                 {
                     {
-                        var withBlock1 = Reply[0];
-                        switch (withBlock1.Data.TypeCode)
+                        var ReplyVariable = Reply[0];
+                        switch (ReplyVariable.Data.TypeCode)
                         {
                             case SnmpType.Counter32:
                                 {
@@ -280,15 +262,15 @@ namespace GartaDor
                         // TimeTicks are stored as a raw uint count of hundredths of a second, not
                         // as a string. Example: 360000 means one hour. Every other type is stored
                         // as its string form.
-                        if (withBlock1.Data.TypeCode == SnmpType.TimeTicks)
+                        if (ReplyVariable.Data.TypeCode == SnmpType.TimeTicks)
                         {
-                            var Ticks = (TimeTicks)withBlock1.Data;
+                            var Ticks = (TimeTicks)ReplyVariable.Data;
                             NewSNMPValue.Value = Ticks.ToUInt32();
                         }
 
                         else
                         {
-                            NewSNMPValue.Value = withBlock1.Data.ToString();
+                            NewSNMPValue.Value = ReplyVariable.Data.ToString();
                         }
                     }
 
@@ -314,11 +296,10 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 Debug.WriteLine("");
                 NewSNMPValue.Status = false;
                 NewSNMPValue.OID = OID;
-                NewSNMPValue.StatusText = ex1.Message.ToString();
+                NewSNMPValue.StatusText = ex.Message;
                 ProjectData.ClearProjectError();
                 return NewSNMPValue;
             }
@@ -327,7 +308,6 @@ namespace GartaDor
         public List<SNMP_Walk_Data> NetworkAgentSNMPWalk(string IPAddress, string OID, DeviceCredential Cred, int Timeout, SNMPWalkMethod Method)
         {
             var W = new List<SNMP_Walk_Data>();
-            List<Variable> Result = new List<Variable>();
             try
             {
                 Debug.WriteLine(Conversions.ToString(DateTime.Now) + "SNMP_Walk Started");
@@ -386,13 +366,13 @@ namespace GartaDor
                 if (Version == VersionCode.V1)
                 {
                     {
-                        var withBlock = new NSSnmpInfo.SNMP_Info();
+                        var Snmp = new NSSnmpInfo.SNMP_Info();
                         if (WalkMethod == WalkMode.Default)
-                            W = withBlock.Walk2(IPAddress, Cred.CommunityRead, OID, Cred.ProtocolVersion, Timeout, 161);
+                            W = Snmp.Walk2(IPAddress, Cred.CommunityRead, OID, Cred.ProtocolVersion, Timeout, 161);
 
                         else
                         {
-                            W = withBlock.WalkSubTree2(IPAddress, Cred.CommunityRead, Cred.ProtocolVersion, OID, Timeout, 161);
+                            W = Snmp.WalkSubTree2(IPAddress, Cred.CommunityRead, Cred.ProtocolVersion, OID, Timeout, 161);
                         }
                     }
 
@@ -402,21 +382,21 @@ namespace GartaDor
                 else
                 {
                     {
-                        var withBlock1 = new NSSnmpInfo.SNMP_Info();
+                        var Snmp = new NSSnmpInfo.SNMP_Info();
                         // Errors raised by SNMP_Info during the walk are sent to the event log
                         // through CatchError.
-                        withBlock1.ReturnError += CatchError;
+                        Snmp.ReturnError += CatchError;
                         if (WalkMethod == WalkMode.Default)
                         {
                             mddefaults.DebugEventlog.WriteEntry("SNMP_Walk V2 Starting WalkMode.Default", EventLogEntryType.Information, 503);
-                            W = withBlock1.Walk2(IPAddress, Cred.CommunityRead, OID, Cred.ProtocolVersion, Timeout, port);
+                            W = Snmp.Walk2(IPAddress, Cred.CommunityRead, OID, Cred.ProtocolVersion, Timeout, port);
                             mddefaults.DebugEventlog.WriteEntry("SNMP_Walk V2 Ended WalkMode.Default", EventLogEntryType.Information, 503);
                         }
 
                         else
                         {
                             mddefaults.DebugEventlog.WriteEntry("SNMP_Walk V2 Starting WalkMode.Subtree", EventLogEntryType.Information, 503);
-                            W = withBlock1.WalkSubTree2(IPAddress, Cred.CommunityRead, Cred.ProtocolVersion, OID, Timeout, port);
+                            W = Snmp.WalkSubTree2(IPAddress, Cred.CommunityRead, Cred.ProtocolVersion, OID, Timeout, port);
                         }
                     }
 
@@ -440,16 +420,11 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 Debug.WriteLine("");
-                mddefaults.DebugEventlog.WriteEntry("SNMP_Walk ended with error" + ex1.Message.ToString(), EventLogEntryType.Error, 501);
+                mddefaults.DebugEventlog.WriteEntry("SNMP_Walk ended with error" + ex.Message, EventLogEntryType.Error, 501);
                 Debug.WriteLine(Conversions.ToString(DateTime.Now) + "SNMP_Walk ended with error");
                 ProjectData.ClearProjectError();
                 return W;
-            }
-            finally
-            {
-                Result = null;
             }
         }
 
@@ -463,8 +438,7 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
-                mddefaults.DebugEventlog.WriteEntry("Error in CatchError " + ex1.Message.ToString(), EventLogEntryType.Error, 501);
+                mddefaults.DebugEventlog.WriteEntry("Error in CatchError " + ex.Message, EventLogEntryType.Error, 501);
                 ProjectData.ClearProjectError();
             }
         }
@@ -537,8 +511,7 @@ namespace GartaDor
                     {
                         var SNMPData = new SNMP_Walk_Data();
                         {
-                            var withBlock2 = NextData;
-                            switch (withBlock2.Data.TypeCode)
+                            switch (NextData.Data.TypeCode)
                             {
                                 case SnmpType.Counter32:
                                     {
@@ -621,23 +594,22 @@ namespace GartaDor
                                     }
                             }
 
-                            SNMPData.OID = withBlock2.Id.ToString();
-                            SNMPData.Value = withBlock2.Data.ToString();
+                            SNMPData.OID = NextData.Id.ToString();
+                            SNMPData.Value = NextData.Data.ToString();
                             // For OctetString values, Raw keeps the exact bytes, because ToString
                             // may not show binary values such as MAC addresses faithfully.
-                            if (withBlock2.Data.TypeCode == SnmpType.OctetString)
+                            if (NextData.Data.TypeCode == SnmpType.OctetString)
                             {
-                                var OS = (Lextm.SharpSnmpLib.OctetString)withBlock2.Data;
-                                SNMPData.Raw = (byte[])OS.GetRaw();
+                                var OS = (Lextm.SharpSnmpLib.OctetString)NextData.Data;
+                                SNMPData.Raw = OS.GetRaw();
                             }
 
                             // For TimeTicks, the display value is replaced with the raw tick count
                             // as a string.
-                            if (withBlock2.Data.TypeCode == SnmpType.TimeTicks)
+                            if (NextData.Data.TypeCode == SnmpType.TimeTicks)
                             {
-                                var Ticks = (TimeTicks)withBlock2.Data;
-                                uint T = Ticks.ToUInt32();
-                                SNMPData.Value = T.ToString();
+                                var Ticks = (TimeTicks)NextData.Data;
+                                SNMPData.Value = Ticks.ToUInt32().ToString();
                             }
                         }
 
@@ -653,7 +625,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 Debug.WriteLine("");
                 Debug.WriteLine(Conversions.ToString(DateTime.Now) + "SNMP_Walk ended with error");
                 ProjectData.ClearProjectError();
@@ -683,10 +654,9 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
-                Debug.WriteLine("Error in SNMPSet " + ex1.Message);
+                Debug.WriteLine("Error in SNMPSet " + ex.Message);
                 S.Status = false;
-                S.StatusText = ex1.Message;
+                S.StatusText = ex.Message;
                 ProjectData.ClearProjectError();
                 return S;
             }
@@ -702,7 +672,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return null;
             }
@@ -730,7 +699,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -755,7 +723,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return null;
             }
@@ -775,7 +742,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return null;
             }
@@ -791,7 +757,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return "";
             }
@@ -807,7 +772,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return "";
             }
@@ -823,7 +787,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return null;
             }
@@ -839,7 +802,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return null;
             }
@@ -852,17 +814,12 @@ namespace GartaDor
         {
             try
             {
-                string AccountName = "";
-                string AccountPassword = "";
-
-                var NewResults = LDAP.LDAPQuery(Hostname, Cred, Timeout, BaseDN, Query, PropertiesToLoad, 500);
-                return NewResults;
+                return LDAP.LDAPQuery(Hostname, Cred, Timeout, BaseDN, Query, PropertiesToLoad, 500);
             }
 
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return null;
             }
@@ -885,7 +842,6 @@ namespace GartaDor
                     catch (Exception ex)
                     {
                         ProjectData.SetProjectError(ex);
-                        var ex1 = ex;
                         wcfNetworkAgentClient.factory.Abort();
                         ProjectData.ClearProjectError();
                     }
@@ -895,7 +851,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 Debug.WriteLine("");
                 wcfNetworkAgentClient.factory.Abort();
                 ProjectData.ClearProjectError();
@@ -911,8 +866,7 @@ namespace GartaDor
                 if (!Information.IsNothing(Var))
                 {
                     {
-                        var withBlock = Var;
-                        switch (withBlock.Data.TypeCode)
+                        switch (Var.Data.TypeCode)
                         {
                             case SnmpType.Counter32:
                                 {
@@ -995,22 +949,22 @@ namespace GartaDor
                                 }
                         }
 
-                        if (withBlock.Data.TypeCode == SnmpType.TimeTicks)
+                        if (Var.Data.TypeCode == SnmpType.TimeTicks)
                         {
-                            var Ticks = (TimeTicks)withBlock.Data;
+                            var Ticks = (TimeTicks)Var.Data;
                             SNMPData.Value = Ticks.ToUInt32();
                         }
 
                         else
                         {
-                            SNMPData.Value = withBlock.Data.ToString();
+                            SNMPData.Value = Var.Data.ToString();
                         }
 
                         // Raw comes from the full BER encoding with its two-byte header removed,
                         // unlike the walk code above, which reads the OctetString bytes directly.
-                        SNMPData.OID = withBlock.Id.ToString();
+                        SNMPData.OID = Var.Id.ToString();
                         // always ignore the first two bytes
-                        SNMPData.Raw = SNMPDataToRaw(withBlock.Data.ToBytes());
+                        SNMPData.Raw = SNMPDataToRaw(Var.Data.ToBytes());
                     }
 
                     return SNMPData;
@@ -1020,8 +974,7 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
-                mddefaults.DebugEventlog.WriteEntry("ConvertVariableToSNMPWalkData error" + ex1.Message.ToString(), EventLogEntryType.Error, 601);
+                mddefaults.DebugEventlog.WriteEntry("ConvertVariableToSNMPWalkData error" + ex.Message, EventLogEntryType.Error, 601);
                 ProjectData.ClearProjectError();
                 return null;
             }
@@ -1044,11 +997,10 @@ namespace GartaDor
                     // callers must handle a null Raw even when the SNMP value was read.
                     if (SNMPRawData.Length > 2)
                     {
-                        int msg1 = SNMPRawData.Length - 1;
                         // Copies from after the length field to the end, dropping the tag and the
                         // length bytes. Example: 6 input bytes with a single length byte give 4
                         // output bytes, input[2] through input[5].
-                        for (int i = (SNMPRawData[1] & 0x80) == 0 ? 2 : 2 + (SNMPRawData[1] & 0x7F), loopTo = msg1; i <= loopTo; i++)
+                        for (int i = (SNMPRawData[1] & 0x80) == 0 ? 2 : 2 + (SNMPRawData[1] & 0x7F); i < SNMPRawData.Length; i++)
                             Temp.Add(SNMPRawData[i]);
                         return Temp.ToArray();
                     }
@@ -1064,7 +1016,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return null;
             }
@@ -1093,7 +1044,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return L;
             }
@@ -1107,16 +1057,15 @@ namespace GartaDor
                 // equal port. The same address written two different ways counts as two separate
                 // bindings.
                 var Bindings = from b in mddefaults.AgentConfiguration.SyslogServerBinding
-                               where Conversions.ToBoolean(Operators.AndObject(Operators.CompareString(b.IPBinding, Binding.IPBinding, false) == 0, Operators.ConditionalCompareObjectEqual(b.PortBinding, Binding.PortBinding, false)))
+                               where Operators.CompareString(b.IPBinding, Binding.IPBinding, false) == 0 && b.PortBinding == Binding.PortBinding
                                select b;
-                var Result = Bindings.Select(b => b).FirstOrDefault();
+                var Result = Bindings.FirstOrDefault();
                 if (Information.IsNothing(Result))
                 {
                     // The binding is added to the configuration before the listener starts, so a
                     // start failure still leaves it configured and saved by the finally block.
                     mddefaults.AgentConfiguration.SyslogServerBinding.Add(Binding);
-                    bool returnValue = Startup.AddAsyncServerToSyslogList(Binding);
-                    return returnValue;
+                    return Startup.AddAsyncServerToSyslogList(Binding);
                 }
 
                 else
@@ -1126,7 +1075,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -1145,9 +1093,9 @@ namespace GartaDor
             try
             {
                 var FoundSyslogServers = from s in Startup.SysLogList
-                                         where Conversions.ToBoolean(Operators.CompareString(s.UUID, BindingUUID, false) == 0)
+                                         where Operators.CompareString(s.UUID, BindingUUID, false) == 0
                                          select s;
-                var FoundSyslogServer = FoundSyslogServers.Select(s => s).FirstOrDefault();
+                var FoundSyslogServer = FoundSyslogServers.FirstOrDefault();
                 // FoundSyslogServer is read here before the null check below, so an unknown UUID
                 // throws and lands in the catch, which returns false. The null check that follows
                 // only matters once the lookup has matched.
@@ -1158,7 +1106,7 @@ namespace GartaDor
                 // this listener.
                 lock (mddefaults.AgentConfiguration.SyslogServerBinding)
                 {
-                    mddefaults.AgentConfiguration.SyslogServerBinding.RemoveAll(b => Conversions.ToBoolean(Operators.AndObject(Operators.CompareString(b.IPBinding, SysLogServerBinding.IPBinding, false) == 0, Operators.ConditionalCompareObjectEqual(b.PortBinding, SysLogServerBinding.PortBinding, false))));
+                    mddefaults.AgentConfiguration.SyslogServerBinding.RemoveAll(b => Operators.CompareString(b.IPBinding, SysLogServerBinding.IPBinding, false) == 0 && b.PortBinding == SysLogServerBinding.PortBinding);
                 }
 
                 if (!Information.IsNothing(FoundSyslogServer))
@@ -1168,7 +1116,7 @@ namespace GartaDor
                     // binding is already gone from the configuration, and the method still returns
                     // true.
                     if (FoundSyslogServer.StopSyslogServer())
-                        Startup.SysLogList.RemoveAll(s => Conversions.ToBoolean(Operators.CompareString(s.UUID, BindingUUID, false) == 0));
+                        Startup.SysLogList.RemoveAll(s => Operators.CompareString(s.UUID, BindingUUID, false) == 0);
                 }
 
                 return true;
@@ -1177,7 +1125,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -1195,10 +1142,10 @@ namespace GartaDor
             try
             {
                 var FoundSyslogServers = from s in Startup.SysLogList
-                                         where Conversions.ToBoolean(Operators.CompareString(s.UUID, SyslogUUID, false) == 0)
+                                         where Operators.CompareString(s.UUID, SyslogUUID, false) == 0
                                          select s;
                 // Looks up by UUID. An unknown UUID returns false without throwing.
-                var FoundSyslogServer = FoundSyslogServers.Select(s => s).FirstOrDefault();
+                var FoundSyslogServer = FoundSyslogServers.FirstOrDefault();
                 if (!Information.IsNothing(FoundSyslogServer))
                 {
                     return FoundSyslogServer.StopSyslogServer();
@@ -1211,7 +1158,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -1222,9 +1168,9 @@ namespace GartaDor
             try
             {
                 var FoundSyslogServers = from s in Startup.SysLogList
-                                         where Conversions.ToBoolean(Operators.CompareString(s.UUID, SyslogUUID, false) == 0)
+                                         where Operators.CompareString(s.UUID, SyslogUUID, false) == 0
                                          select s;
-                var FoundSyslogServer = FoundSyslogServers.Select(s => s).FirstOrDefault();
+                var FoundSyslogServer = FoundSyslogServers.FirstOrDefault();
                 if (!Information.IsNothing(FoundSyslogServer))
                 {
                     // The listener's own Start result is returned. The configuration is not saved
@@ -1239,7 +1185,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -1256,9 +1201,9 @@ namespace GartaDor
                     // One log configuration per device IPAddress; the comparison is case-sensitive
                     // string equality.
                     var LogConf = from l in Startup.LogConfList
-                                  where Conversions.ToBoolean(Operators.CompareString(l.IPAddress, Logconf.IPAddress, false) == 0)
+                                  where Operators.CompareString(l.IPAddress, Logconf.IPAddress, false) == 0
                                   select l;
-                    var Result = LogConf.Select(l => l).FirstOrDefault();
+                    var Result = LogConf.FirstOrDefault();
                     if (Information.IsNothing(Result))
                     {
                         Startup.LogConfList.Add(Logconf);
@@ -1273,7 +1218,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -1296,7 +1240,7 @@ namespace GartaDor
                     {
                         // Removes every entry with a matching IPAddress and returns true even if
                         // nothing matched.
-                        Startup.LogConfList.RemoveAll(l => Conversions.ToBoolean(Operators.CompareString(l.IPAddress, Logconf.IPAddress, false) == 0));
+                        Startup.LogConfList.RemoveAll(l => Operators.CompareString(l.IPAddress, Logconf.IPAddress, false) == 0);
                         return true;
                     }
                 }
@@ -1307,7 +1251,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return false;
             }
@@ -1331,7 +1274,6 @@ namespace GartaDor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var ex1 = ex;
                 ProjectData.ClearProjectError();
                 return null;
             }
