@@ -31,12 +31,12 @@ namespace NSSnmpInfo
                     sn = new Snmp(false);
                     var addr = new UdpAddress(IPAddress);
                     var ver = SnmpVersion.SNMPv1;
-                    var _with1 = new CTarget(addr, ver, readcommunity, writecommunity);
+                    var target = new CTarget(addr, ver, readcommunity, writecommunity);
                     var oid = new Oid("1.3.6.1.4.1.9.9.109.1.1.1.1.5.1");
                     var vb = new Vb(oid);
                     var pdu = new Pdu(PduType.Get, oid);
 
-                    Pdu result = sn.Invoke(pdu, _with1);
+                    Pdu result = sn.Invoke(pdu, target);
 
                     Vb v = result.Vbs[0];
                     SnmpSyntax syn = v.Value;
@@ -60,10 +60,9 @@ namespace NSSnmpInfo
                     functionReturnValue = count.ValueAsInt64;
                     return functionReturnValue;
                 }
-                catch (Exception error_Renamed)
+                catch (Exception ex)
                 {
-                    ProjectData.SetProjectError(error_Renamed);
-                    Exception ex = error_Renamed;
+                    ProjectData.SetProjectError(ex);
                     Debug.WriteLine(IPAddress + " Error in getSNMPCiscoCPU5Min - SNMP" + IPAddress + " " + ex.Message);
                     ReturnErrorEvent?.Invoke("getSNMPCiscoCPU5Min - SNMP " + IPAddress, ex.Message);
                     if (!(sn is null))
@@ -75,10 +74,9 @@ namespace NSSnmpInfo
                     ProjectData.ClearProjectError();
                 }
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getSNMPCiscoCPU5Min - Generel " + IPAddress + " " + ex.Message);
                 ReturnErrorEvent?.Invoke("Error in getSNMPCiscoCPU5Min - Generel " + IPAddress, ex.Message);
                 ProjectData.ClearProjectError();
@@ -101,12 +99,12 @@ namespace NSSnmpInfo
                     sn = new Snmp(false);
                     var addr = new UdpAddress(IPAddress);
                     var ver = SnmpVersion.SNMPv1;
-                    var _with2 = new CTarget(addr, ver, readcommunity, writecommunity);
+                    var target = new CTarget(addr, ver, readcommunity, writecommunity);
                     var oid = new Oid("1.3.6.1.4.1.9.2.1.58.0");
                     var vb = new Vb(oid);
                     var pdu = new Pdu(PduType.Get, oid);
 
-                    Pdu result = sn.Invoke(pdu, _with2);
+                    Pdu result = sn.Invoke(pdu, target);
 
                     Vb v = result.Vbs[0];
                     SnmpSyntax syn = v.Value;
@@ -125,10 +123,9 @@ namespace NSSnmpInfo
                     functionReturnValue = count.Value;
                     return functionReturnValue;
                 }
-                catch (Exception error_Renamed)
+                catch (Exception ex)
                 {
-                    ProjectData.SetProjectError(error_Renamed);
-                    Exception ex = error_Renamed;
+                    ProjectData.SetProjectError(ex);
                     Debug.WriteLine(IPAddress + " Error in getSNMPCiscoOldCPU5Min - SNMP" + IPAddress + " " + ex.Message);
                     ReturnErrorEvent?.Invoke("getSNMPCiscoOldCPU5Min - SNMP " + IPAddress, ex.Message);
                     if (!(sn is null))
@@ -140,10 +137,9 @@ namespace NSSnmpInfo
                     ProjectData.ClearProjectError();
                 }
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getSNMPCiscoOldCPU5Min - Generel " + IPAddress + " " + ex.Message);
                 ReturnErrorEvent?.Invoke("Error in getSNMPCiscoOldCPU5Min - Generel " + IPAddress, ex.Message);
                 ProjectData.ClearProjectError();
@@ -170,10 +166,9 @@ namespace NSSnmpInfo
                     return functionReturnValue;
                 }
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getSNMPCiscoWLC_CPU - Generel " + IPAddress + " " + ex.Message);
                 ReturnErrorEvent?.Invoke("Error in getSNMPCiscoWLC_CPU - Generel " + IPAddress, ex.Message);
                 ProjectData.ClearProjectError();
@@ -195,10 +190,9 @@ namespace NSSnmpInfo
                     return functionReturnValue;
                 }
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getSNMPCiscoWLC_TotalMem - Generel " + IPAddress + " " + ex.Message);
                 ReturnErrorEvent?.Invoke("Error in getSNMPCiscoWLC_TotalMem - Generel " + IPAddress, ex.Message);
                 ProjectData.ClearProjectError();
@@ -220,10 +214,9 @@ namespace NSSnmpInfo
                     return functionReturnValue;
                 }
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getSNMPCiscoWLC_FreeMem - Generel " + IPAddress + " " + ex.Message);
                 ReturnErrorEvent?.Invoke("Error in getSNMPCiscoWLC_FreeMem - Generel " + IPAddress, ex.Message);
                 ProjectData.ClearProjectError();
@@ -250,10 +243,9 @@ namespace NSSnmpInfo
 
                 functionReturnValue = gcpu;
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getSNMPWindowsCPU1Min - Generel " + IPAddress + " " + ex.Message);
                 ReturnErrorEvent?.Invoke("Error in getSNMPWindowsCPU1Min - Generel " + IPAddress, ex.Message);
                 functionReturnValue = 0L;
@@ -277,12 +269,12 @@ namespace NSSnmpInfo
                     sn = new Snmp(false);
                     var addr = new UdpAddress(IPAddress);
                     var ver = SnmpVersion.SNMPv1;
-                    var _with3 = new CTarget(addr, ver, readcommunity, writecommunity);
+                    var target = new CTarget(addr, ver, readcommunity, writecommunity);
                     var oid = new Oid("1.3.6.1.4.1.9.9.48.1.1.1.5.1");
                     var vb = new Vb(oid);
                     var pdu = new Pdu(PduType.Get, oid);
 
-                    Pdu result = sn.Invoke(pdu, _with3);
+                    Pdu result = sn.Invoke(pdu, target);
 
                     Vb v = result.Vbs[0];
                     SnmpSyntax syn = v.Value;
@@ -299,10 +291,9 @@ namespace NSSnmpInfo
                     functionReturnValue = count.ValueAsInt64;
                     return functionReturnValue;
                 }
-                catch (Exception error_Renamed)
+                catch (Exception ex)
                 {
-                    ProjectData.SetProjectError(error_Renamed);
-                    Exception ex = error_Renamed;
+                    ProjectData.SetProjectError(ex);
                     Debug.WriteLine(IPAddress + " Error in getSNMPCiscoMemUsed - SNMP" + ex.Message);
                     ReturnErrorEvent?.Invoke("getSNMPCiscoMemUsed - SNMP " + IPAddress, ex.Message);
                     if (!(sn is null))
@@ -314,10 +305,9 @@ namespace NSSnmpInfo
                     ProjectData.ClearProjectError();
                 }
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getSNMPCiscoMemUsed - Generel " + IPAddress + " " + ex.Message);
                 ReturnErrorEvent?.Invoke("Error in getSNMPCiscoMemUsed - Generel " + IPAddress, ex.Message);
                 ProjectData.ClearProjectError();
@@ -340,12 +330,12 @@ namespace NSSnmpInfo
                     sn = new Snmp(false);
                     var addr = new UdpAddress(IPAddress);
                     var ver = SnmpVersion.SNMPv1;
-                    var _with4 = new CTarget(addr, ver, readcommunity, writecommunity);
+                    var target = new CTarget(addr, ver, readcommunity, writecommunity);
                     var oid = new Oid("1.3.6.1.4.1.9.2.1.8.0");
                     var vb = new Vb(oid);
                     var pdu = new Pdu(PduType.Get, oid);
 
-                    Pdu result = sn.Invoke(pdu, _with4);
+                    Pdu result = sn.Invoke(pdu, target);
 
                     Vb v = result.Vbs[0];
                     SnmpSyntax syn = v.Value;
@@ -362,10 +352,9 @@ namespace NSSnmpInfo
                     functionReturnValue = count.Value;
                     return functionReturnValue;
                 }
-                catch (Exception error_Renamed)
+                catch (Exception ex)
                 {
-                    ProjectData.SetProjectError(error_Renamed);
-                    Exception ex = error_Renamed;
+                    ProjectData.SetProjectError(ex);
                     Debug.WriteLine(IPAddress + " Error in getSNMPCiscoOldMemFree - SNMP" + ex.Message);
                     ReturnErrorEvent?.Invoke("getSNMPCiscoOldMemFree - SNMP " + IPAddress, ex.Message);
                     if (!(sn is null))
@@ -377,10 +366,9 @@ namespace NSSnmpInfo
                     ProjectData.ClearProjectError();
                 }
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getSNMPCiscoOldMemFree - Generel " + IPAddress + " " + ex.Message);
                 ReturnErrorEvent?.Invoke("Error in getSNMPCiscoOldMemFree - Generel " + IPAddress, ex.Message);
                 ProjectData.ClearProjectError();
@@ -403,12 +391,12 @@ namespace NSSnmpInfo
                     sn = new Snmp(false);
                     var addr = new UdpAddress(IPAddress);
                     var ver = SnmpVersion.SNMPv1;
-                    var _with5 = new CTarget(addr, ver, readcommunity, writecommunity);
+                    var target = new CTarget(addr, ver, readcommunity, writecommunity);
                     var oid = new Oid("1.3.6.1.4.1.9.3.6.6.0");
                     var vb = new Vb(oid);
                     var pdu = new Pdu(PduType.Get, oid);
 
-                    Pdu result = sn.Invoke(pdu, _with5);
+                    Pdu result = sn.Invoke(pdu, target);
 
                     Vb v = result.Vbs[0];
                     SnmpSyntax syn = v.Value;
@@ -425,10 +413,9 @@ namespace NSSnmpInfo
                     functionReturnValue = count.Value;
                     return functionReturnValue;
                 }
-                catch (Exception error_Renamed)
+                catch (Exception ex)
                 {
-                    ProjectData.SetProjectError(error_Renamed);
-                    Exception ex = error_Renamed;
+                    ProjectData.SetProjectError(ex);
                     Debug.WriteLine(IPAddress + " Error in getSNMPCiscoOldMemTotal - SNMP" + ex.Message);
                     ReturnErrorEvent?.Invoke("getSNMPCiscoOldMemTotal - SNMP " + IPAddress, ex.Message);
                     if (!(sn is null))
@@ -440,10 +427,9 @@ namespace NSSnmpInfo
                     ProjectData.ClearProjectError();
                 }
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getSNMPCiscoOldMemTotal - Generel " + IPAddress + " " + ex.Message);
                 ReturnErrorEvent?.Invoke("Error in getSNMPCiscoOldMemTotal - Generel " + IPAddress, ex.Message);
                 ProjectData.ClearProjectError();
@@ -459,12 +445,11 @@ namespace NSSnmpInfo
             try
             {
                 long mtotal = 0L;
-                var hrStorageTable = new FGGeneral.SNMPWalkCollection();
-                hrStorageTable = getHostRessourcesMemForProc(IPAddress, readcommunity, Version);
+                var hrStorageTable = getHostRessourcesMemForProc(IPAddress, readcommunity, Version);
                 foreach (FGGeneral.SNMP_Walk_Data st in hrStorageTable)
                 {
                     // st = SNMPWalk data
-                    if (Versioned.IsNumeric(RuntimeHelpers.GetObjectValue(st.Value)))
+                    if (Versioned.IsNumeric(st.Value))
                     {
                         // st.Value = currently read value from the lineitem
                         mtotal = checked(mtotal + Conversions.ToLong(st.Value));
@@ -480,10 +465,9 @@ namespace NSSnmpInfo
                 // the catch then returns 0.
                 functionReturnValue = checked(mtotal * 1024L);
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getSNMPWindowsMemUsed - Generel " + IPAddress + " " + ex.Message);
                 ReturnErrorEvent?.Invoke("Error in getSNMPWindowsMemUsed - Generel " + IPAddress, ex.Message);
                 functionReturnValue = 0L;
@@ -501,28 +485,27 @@ namespace NSSnmpInfo
             {
                 long mtotal;
                 {
-                    var withBlock = SNMPGet(IPAddress, readcommunity, Version, "1.3.6.1.2.1.25.2.2.0", 5000);
-                    if (Versioned.IsNumeric(withBlock))
-                        mtotal = checked(Conversions.ToLong(withBlock) * 1024L);
+                    var memorySize = SNMPGet(IPAddress, readcommunity, Version, "1.3.6.1.2.1.25.2.2.0", 5000);
+                    if (Versioned.IsNumeric(memorySize))
+                        mtotal = checked(Conversions.ToLong(memorySize) * 1024L);
                     else
                     {
                         // The first read failed or was not numeric, so the same OID is read again
                         // with twice the timeout before the method gives up and returns 0. Only
                         // the non-numeric case comes here. An exception from the first call goes
                         // straight to the catch and is not retried.
-                        withBlock = SNMPGet(IPAddress, readcommunity, Version, "1.3.6.1.2.1.25.2.2.0", 10000);
-                        if (Versioned.IsNumeric(withBlock))
-                            mtotal = checked(Conversions.ToLong(withBlock) * 1024L);
+                        memorySize = SNMPGet(IPAddress, readcommunity, Version, "1.3.6.1.2.1.25.2.2.0", 10000);
+                        if (Versioned.IsNumeric(memorySize))
+                            mtotal = checked(Conversions.ToLong(memorySize) * 1024L);
                         else
                             mtotal = 0L;
                     }
                 }
                 functionReturnValue = mtotal;
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getSNMPWindowsMemTotal - Generel " + IPAddress + " " + ex.Message);
                 ReturnErrorEvent?.Invoke("Error in getSNMPWindowsMemTotal - Generel " + IPAddress, ex.Message);
                 functionReturnValue = 0L;
@@ -546,12 +529,12 @@ namespace NSSnmpInfo
                     sn = new Snmp(false);
                     var addr = new UdpAddress(IPAddress);
                     var ver = SnmpVersion.SNMPv1;
-                    var _with6 = new CTarget(addr, ver, readcommunity, writecommunity);
+                    var target = new CTarget(addr, ver, readcommunity, writecommunity);
                     var oid = new Oid("1.3.6.1.4.1.9.9.48.1.1.1.6.1");
                     var vb = new Vb(oid);
                     var pdu = new Pdu(PduType.Get, oid);
 
-                    Pdu result = sn.Invoke(pdu, _with6);
+                    Pdu result = sn.Invoke(pdu, target);
 
                     Vb v = result.Vbs[0];
                     SnmpSyntax syn = v.Value;
@@ -568,10 +551,9 @@ namespace NSSnmpInfo
                     functionReturnValue = count.ValueAsInt64;
                     return functionReturnValue;
                 }
-                catch (Exception error_Renamed)
+                catch (Exception ex)
                 {
-                    ProjectData.SetProjectError(error_Renamed);
-                    Exception ex = error_Renamed;
+                    ProjectData.SetProjectError(ex);
                     Debug.WriteLine(IPAddress + " Error in getSNMPCiscoMemFree - SNMP" + ex.Message);
                     ReturnErrorEvent?.Invoke("getSNMPCiscoMemFree - SNMP " + IPAddress, ex.Message);
                     if (!(sn is null))
@@ -583,10 +565,9 @@ namespace NSSnmpInfo
                     ProjectData.ClearProjectError();
                 }
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getSNMPCiscoMemFree - Generel " + IPAddress + " " + ex.Message);
                 ReturnErrorEvent?.Invoke("Error in getSNMPCiscoMemFree - Generel " + IPAddress, ex.Message);
                 ProjectData.ClearProjectError();
@@ -655,10 +636,9 @@ namespace NSSnmpInfo
                     functionReturnValue = resdata;
                 }
             }
-            catch (Exception error_Renamed)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(error_Renamed);
-                Exception ex = error_Renamed;
+                ProjectData.SetProjectError(ex);
                 Debug.WriteLine("Error in getHostRessourcesStorageUsed " + ex.Message);
                 resdata.OID = Conversions.ToString(StorageIndex);
                 resdata.StatusText = "Error in getHostRessourvesStorageUsed " + ex.Message;

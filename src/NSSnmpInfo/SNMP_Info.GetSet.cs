@@ -22,7 +22,6 @@ namespace NSSnmpInfo
 		{
 
 			try {
-				FGGeneral.SNMPWalkCollection varCollection = new FGGeneral.SNMPWalkCollection();
 				// Returns null on any exception, which lets callers tell a failed walk apart from
 				// an empty one.
 				return WalkSubTree (ipaddress, community, version, "1.3.6.1.2.1.4.21");
@@ -42,7 +41,6 @@ namespace NSSnmpInfo
 		{
 
 			try {
-				FGGeneral.SNMPWalkCollection varCollection = new FGGeneral.SNMPWalkCollection();
 				// Returns null on any exception, which lets callers tell a failed walk apart from
 				// an empty one.
 				return WalkSubTree (ipaddress, community, version, "1.3.6.1.2.1.4.22");
@@ -326,7 +324,7 @@ namespace NSSnmpInfo
 				}
 				// The array holds exactly one slot per input item. An item whose Datatype matches
 				// no case leaves its slot null.
-				Vb[] snmpvbs = new Vb[((snmpValues.Count - 1) + 1)];
+				Vb[] snmpvbs = new Vb[snmpValues.Count];
 
 				CTarget tgt1v1 = new CTarget(addr1, snmpVer, "", writecommunity);
 				int sCounter = 0;
@@ -419,7 +417,7 @@ namespace NSSnmpInfo
 				} else if (version == 2) {
 					snmpVer = SnmpVersion.Ver2;
 				}
-				Vb[] snmpvbs = new Vb[((snmpValues.Count - 1) + 1)];
+				Vb[] snmpvbs = new Vb[snmpValues.Count];
 
 				// The same community string is passed as both read and write community. The
 				// timeout and retries go to this target alone, not to the static defaults.
@@ -473,9 +471,7 @@ namespace NSSnmpInfo
 					// true.
 					if (resp1.Count > 0) {
 						getReturnList = resp1.Vbs;
-						int idx = 0;
-						int loopTo = resp1.Count - 1;
-						for (idx = 0; idx <= loopTo; idx++) {
+						for (int idx = 0; idx < resp1.Count; idx++) {
 							Vb v = resp1[idx];
 							Debug.WriteLine(v.Value.ToString());
 						}

@@ -388,11 +388,8 @@ namespace NSSnmpInfo
                 snmpInitialValues = new SNMP_Data_Value("1.3.6.1.4.1.9.9.68.1.2.2.1.1", SNMP_DataType.dtInt, null);
                 SnmpValues.Add(snmpInitialValues);
 
-                var retVal = new ArrayList();
-
-                retVal = SNMPGetNextArray(ip, community, version, SnmpValues);
+                functionReturnValue = SNMPGetNextArray(ip, community, version, SnmpValues);
                 Debug.WriteLine("");
-                functionReturnValue = retVal;
             }
             catch (Exception ex)
             {
@@ -415,11 +412,8 @@ namespace NSSnmpInfo
                 snmpInitialValues = new SNMP_Data_Value("1.3.6.1.4.1.9.9.68.1.2.2.1.1", SNMP_DataType.dtInt, null);
                 SnmpValues.Add(snmpInitialValues);
 
-                var retVal = new ArrayList();
-
-                retVal = SNMPGetNextArray(ip, community, version, SnmpValues);
+                functionReturnValue = SNMPGetNextArray(ip, community, version, SnmpValues);
                 Debug.WriteLine("");
-                functionReturnValue = retVal;
             }
             catch (Exception ex)
             {
@@ -445,11 +439,8 @@ namespace NSSnmpInfo
                 snmpInitialValues = new SNMP_Data_Value("1.3.6.1.4.1.9.9.23.1.2.1.1.4", SNMP_DataType.dtInt, null);
                 SnmpValues.Add(snmpInitialValues);
 
-                var retVal = new ArrayList();
-
-                retVal = SNMPGetNextArray(ip, community, version, SnmpValues);
+                functionReturnValue = SNMPGetNextArray(ip, community, version, SnmpValues);
                 Debug.WriteLine("");
-                functionReturnValue = retVal;
             }
             catch (Exception ex)
             {
@@ -473,11 +464,8 @@ namespace NSSnmpInfo
                 snmpInitialValues = new SNMP_Data_Value("1.3.6.1.4.1.9.9.23.1.2", SNMP_DataType.dtInt, null);
                 SnmpValues.Add(snmpInitialValues);
 
-                var retVal = new ArrayList();
-
-                retVal = SNMPGetNextArray(ip, community, version, SnmpValues);
+                functionReturnValue = SNMPGetNextArray(ip, community, version, SnmpValues);
                 Debug.WriteLine("");
-                functionReturnValue = retVal;
             }
             catch (Exception ex)
             {
@@ -501,11 +489,8 @@ namespace NSSnmpInfo
                 snmpInitialValues = new SNMP_Data_Value("1.0.8802.1.1.2.1.4", SNMP_DataType.dtStr, null);
                 SnmpValues.Add(snmpInitialValues);
 
-                var retVal = new ArrayList();
-
-                retVal = SNMPGetNextArray(ip, community, version, SnmpValues);
+                functionReturnValue = SNMPGetNextArray(ip, community, version, SnmpValues);
                 Debug.WriteLine("");
-                functionReturnValue = retVal;
             }
             catch (Exception ex)
             {
@@ -529,11 +514,8 @@ namespace NSSnmpInfo
                 snmpInitialValues = new SNMP_Data_Value("1.0.8802.1", SNMP_DataType.dtStr, null);
                 SnmpValues.Add(snmpInitialValues);
 
-                var retVal = new ArrayList();
-
-                retVal = SNMPGetNextArray(ip, community, version, SnmpValues);
+                functionReturnValue = SNMPGetNextArray(ip, community, version, SnmpValues);
                 Debug.WriteLine("");
-                functionReturnValue = retVal;
             }
             catch (Exception ex)
             {
@@ -557,11 +539,8 @@ namespace NSSnmpInfo
                 snmpInitialValues = new SNMP_Data_Value("1.3.6.1.4.1.9.9.46.1.6.1.1.14", SNMP_DataType.dtInt, null);
                 SnmpValues.Add(snmpInitialValues);
 
-                var retVal = new ArrayList();
-
-                retVal = SNMPGetNextArray(ip, community, version, SnmpValues);
+                functionReturnValue = SNMPGetNextArray(ip, community, version, SnmpValues);
                 Debug.WriteLine("");
-                functionReturnValue = retVal;
             }
             catch (Exception ex)
             {

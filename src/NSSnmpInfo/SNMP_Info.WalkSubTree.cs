@@ -31,15 +31,12 @@ namespace NSSnmpInfo
                 SNMP_Data_Value data = new SNMP_Data_Value("1.3.6.1.4.1.9.9.512.1.1.1", SNMP_DataType.sNMPNull, null);
                 var dataCollection = new ArrayList();
                 dataCollection.Add(data);
-                var oids = new ArrayList();
-                oids = this.SNMPGetNextArray(ip, community, version, dataCollection);
+                collectWLANConfig = this.SNMPGetNextArray(ip, community, version, dataCollection);
                 Debug.WriteLine("");
-                collectWLANConfig = oids;
             }
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception exception = ex;
                 collectWLANConfig = null;
                 ProjectData.ClearProjectError();
             }
@@ -105,13 +102,11 @@ namespace NSSnmpInfo
                                         try
                                         {
                                             var r = (Counter32)data;
-                                            outputData = Conversions.ToLong(outputData);
                                             outputData = r.ValueAsInt64;
                                         }
                                         catch (Exception ex)
                                         {
                                             ProjectData.SetProjectError(ex);
-                                            Exception exception = ex;
                                             ProjectData.ClearProjectError();
                                         }
                                         break;
@@ -120,14 +115,12 @@ namespace NSSnmpInfo
                                         try
                                         {
                                             var r = (Counter64)data;
-                                            outputData = Conversions.ToLong(outputData);
                                             outputData = r.ValueAsInt64;
                                         }
                                         catch (Exception ex2)
                                         {
                                             ProjectData.SetProjectError(ex2);
-                                            Exception exception2 = ex2;
-                                            Debug.WriteLine(exception2.Message);
+                                            Debug.WriteLine(ex2.Message);
                                             ProjectData.ClearProjectError();
                                         }
                                         break;
@@ -136,14 +129,12 @@ namespace NSSnmpInfo
                                         try
                                         {
                                             var r = (Gauge32)data;
-                                            outputData = Conversions.ToLong(outputData);
                                             outputData = r.ValueAsInt64;
                                         }
                                         catch (Exception ex3)
                                         {
                                             ProjectData.SetProjectError(ex3);
-                                            Exception exception3 = ex3;
-                                            Debug.WriteLine(exception3.Message);
+                                            Debug.WriteLine(ex3.Message);
                                             ProjectData.ClearProjectError();
                                         }
                                         break;
@@ -152,14 +143,12 @@ namespace NSSnmpInfo
                                         try
                                         {
                                             var r = (SnmpInt32)data;
-                                            outputData = Conversions.ToLong(outputData);
                                             outputData = r.Value;
                                         }
                                         catch (Exception ex4)
                                         {
                                             ProjectData.SetProjectError(ex4);
-                                            Exception exception4 = ex4;
-                                            Debug.WriteLine(exception4.Message);
+                                            Debug.WriteLine(ex4.Message);
                                             ProjectData.ClearProjectError();
                                         }
                                         break;
@@ -168,14 +157,12 @@ namespace NSSnmpInfo
                                         try
                                         {
                                             var r = (IpAddress)data;
-                                            outputData = Conversions.ToString(outputData);
                                             outputData = r.ToString();
                                         }
                                         catch (Exception ex5)
                                         {
                                             ProjectData.SetProjectError(ex5);
-                                            Exception exception5 = ex5;
-                                            Debug.WriteLine(exception5.Message);
+                                            Debug.WriteLine(ex5.Message);
                                             ProjectData.ClearProjectError();
                                         }
                                         break;
@@ -247,13 +234,12 @@ namespace NSSnmpInfo
                                                     outputData = outputData + strtmp + ":";
                                                 }
 
-                                                outputData = Conversions.ToString(outputData);
                                                 // Drops the final ":" that the loop leaves after the
                                                 // last pair. The length check keeps Left from being
                                                 // asked for a negative length.
                                                 if (Strings.Len(outputData) > 0)
                                                     outputData = Strings.Left(Conversions.ToString(outputData),
-                                                        Strings.Len(RuntimeHelpers.GetObjectValue(outputData)) - 1);
+                                                        Strings.Len(outputData) - 1);
 
                                                 Debug.WriteLine("outStr " + outputData);
                                             }
@@ -265,8 +251,7 @@ namespace NSSnmpInfo
                                         catch (Exception ex6)
                                         {
                                             ProjectData.SetProjectError(ex6);
-                                            Exception exception6 = ex6;
-                                            Debug.WriteLine(exception6.Message);
+                                            Debug.WriteLine(ex6.Message);
                                             ProjectData.ClearProjectError();
                                         }
                                         break;
@@ -274,14 +259,12 @@ namespace NSSnmpInfo
                                         try
                                         {
                                             var r = (TimeTicks)data;
-                                            outputData = Conversions.ToLong(outputData);
                                             outputData = r.ValueAsInt64;
                                         }
                                         catch (Exception ex7)
                                         {
                                             ProjectData.SetProjectError(ex7);
-                                            Exception exception7 = ex7;
-                                            Debug.WriteLine(exception7.Message);
+                                            Debug.WriteLine(ex7.Message);
                                             ProjectData.ClearProjectError();
                                         }
 
@@ -295,8 +278,7 @@ namespace NSSnmpInfo
                                         catch (Exception ex8)
                                         {
                                             ProjectData.SetProjectError(ex8);
-                                            Exception exception8 = ex8;
-                                            Debug.WriteLine(exception8.Message);
+                                            Debug.WriteLine(ex8.Message);
                                             ProjectData.ClearProjectError();
                                         }
                                         break;
@@ -330,7 +312,7 @@ namespace NSSnmpInfo
                                 var sNMP_Walk_Data = new SNMP_Walk_Data();
                                 sNMP_Walk_Data.OID = vb_.Oid.ToString();
                                 sNMP_Walk_Data.DataType = data.SmiSyntax.ToString();
-                                sNMP_Walk_Data.Value = RuntimeHelpers.GetObjectValue(outputData);
+                                sNMP_Walk_Data.Value = outputData;
 
                                 Debug.WriteLine((Conversions.ToString("OID : " + vb_.Oid.ToString() + " SMI Syntax : " + data.SmiSyntax.ToString()+" Value : ") + outputData));
                                 // The end-of-MIB-view marker is not stored. The loop exits before
@@ -373,9 +355,8 @@ namespace NSSnmpInfo
                     catch (Exception ex9)
                     {
                         ProjectData.SetProjectError(ex9);
-                        Exception exception9 = ex9;
-                        Debug.WriteLine(exception9.Message);
-                        if (!Information.IsNothing(exception9.InnerException)) Debug.WriteLine(exception9.InnerException.Message);
+                        Debug.WriteLine(ex9.Message);
+                        if (!Information.IsNothing(ex9.InnerException)) Debug.WriteLine(ex9.InnerException.Message);
                         // A failure partway through keeps whatever was already collected. Callers
                         // cannot tell a partial walk from a complete one.
                         if (walkData.Count > 0)
@@ -472,13 +453,11 @@ namespace NSSnmpInfo
                                     try
                                     {
                                         var r = (Counter32)data;
-                                        outputData = Conversions.ToLong(outputData);
                                         outputData = r.ValueAsInt64;
                                     }
                                     catch (Exception ex)
                                     {
                                         ProjectData.SetProjectError(ex);
-                                        Exception exception = ex;
                                         ProjectData.ClearProjectError();
                                     }
                                     break;
@@ -487,14 +466,12 @@ namespace NSSnmpInfo
                                     try
                                     {
                                         var r = (Counter64)data;
-                                        outputData = Conversions.ToLong(outputData);
                                         outputData = r.ValueAsInt64;
                                     }
                                     catch (Exception ex2)
                                     {
                                         ProjectData.SetProjectError(ex2);
-                                        Exception exception2 = ex2;
-                                        Debug.WriteLine(exception2.Message);
+                                        Debug.WriteLine(ex2.Message);
                                         ProjectData.ClearProjectError();
                                     }
                                     break;
@@ -503,14 +480,12 @@ namespace NSSnmpInfo
                                     try
                                     {
                                         var r = (Gauge32)data;
-                                        outputData = Conversions.ToLong(outputData);
                                         outputData = r.ValueAsInt64;
                                     }
                                     catch (Exception ex3)
                                     {
                                         ProjectData.SetProjectError(ex3);
-                                        Exception exception3 = ex3;
-                                        Debug.WriteLine(exception3.Message);
+                                        Debug.WriteLine(ex3.Message);
                                         ProjectData.ClearProjectError();
                                     }
                                     break;
@@ -519,14 +494,12 @@ namespace NSSnmpInfo
                                     try
                                     {
                                         var r = (SnmpInt32)data;
-                                        outputData = Conversions.ToLong(outputData);
                                         outputData = r.Value;
                                     }
                                     catch (Exception ex4)
                                     {
                                         ProjectData.SetProjectError(ex4);
-                                        Exception exception4 = ex4;
-                                        Debug.WriteLine(exception4.Message);
+                                        Debug.WriteLine(ex4.Message);
                                         ProjectData.ClearProjectError();
                                     }
                                     break;
@@ -535,14 +508,12 @@ namespace NSSnmpInfo
                                     try
                                     {
                                         var r = (IpAddress)data;
-                                        outputData = Conversions.ToString(outputData);
                                         outputData = r.ToString();
                                     }
                                     catch (Exception ex5)
                                     {
                                         ProjectData.SetProjectError(ex5);
-                                        Exception exception5 = ex5;
-                                        Debug.WriteLine(exception5.Message);
+                                        Debug.WriteLine(ex5.Message);
                                         ProjectData.ClearProjectError();
                                     }
                                     break;
@@ -557,8 +528,7 @@ namespace NSSnmpInfo
                                     catch (Exception ex6)
                                     {
                                         ProjectData.SetProjectError(ex6);
-                                        Exception exception6 = ex6;
-                                        Debug.WriteLine(exception6.Message);
+                                        Debug.WriteLine(ex6.Message);
                                         ProjectData.ClearProjectError();
                                     }
                                     break;
@@ -566,14 +536,12 @@ namespace NSSnmpInfo
                                     try
                                     {
                                         var r = (TimeTicks)data;
-                                        outputData = Conversions.ToLong(outputData);
                                         outputData = r.ValueAsInt64;
                                     }
                                     catch (Exception ex7)
                                     {
                                         ProjectData.SetProjectError(ex7);
-                                        Exception exception7 = ex7;
-                                        Debug.WriteLine(exception7.Message);
+                                        Debug.WriteLine(ex7.Message);
                                         ProjectData.ClearProjectError();
                                     }
 
@@ -587,8 +555,7 @@ namespace NSSnmpInfo
                                     catch (Exception ex8)
                                     {
                                         ProjectData.SetProjectError(ex8);
-                                        Exception exception8 = ex8;
-                                        Debug.WriteLine(exception8.Message);
+                                        Debug.WriteLine(ex8.Message);
                                         ProjectData.ClearProjectError();
                                     }
                                     break;
@@ -614,7 +581,7 @@ namespace NSSnmpInfo
                             var sNMP_Walk_Data = new SNMP_Walk_Data();
                             sNMP_Walk_Data.OID = vb_.Oid.ToString();
                             sNMP_Walk_Data.DataType = data.SmiSyntax.ToString();
-                            sNMP_Walk_Data.Value = RuntimeHelpers.GetObjectValue(outputData);
+                            sNMP_Walk_Data.Value = outputData;
 
                             sNMP_Walk_Data.Raw = rawData;
                             // The end-of-MIB-view marker ends the walk without being stored.
@@ -638,14 +605,13 @@ namespace NSSnmpInfo
                     catch (Exception ex9)
                     {
                         ProjectData.SetProjectError(ex9);
-                        Exception exception9 = ex9;
-                        Debug.WriteLine(exception9.Message);
+                        Debug.WriteLine(ex9.Message);
                         // The handler is copied to a local first, so the null check and the call
                         // use the same delegate even if listeners change in between.
                         var handler = this.ReturnErrorEvent;
-                        if (handler != null) handler("WalkSubTree2", "Walk Error : " + exception9.Message ) ;
-                        if (!Information.IsNothing(exception9.InnerException))
-                            Debug.WriteLine(exception9.InnerException.Message);
+                        if (handler != null) handler("WalkSubTree2", "Walk Error : " + ex9.Message ) ;
+                        if (!Information.IsNothing(ex9.InnerException))
+                            Debug.WriteLine(ex9.InnerException.Message);
                         // Entries collected before the error are returned. Null is returned only
                         // when nothing was collected.
                         if (walkData.Count > 0)
