@@ -95,12 +95,7 @@ namespace GartaDor
 
 				System.Diagnostics.Debug.WriteLine("");
 
-				string filter = "";
-				filter = Query;
-
-
-
-				SearchRequest SearchRequest = new SearchRequest(BaseDN, filter, System.DirectoryServices.Protocols.SearchScope.Subtree, PropertiesToLoad.ToArray());
+				SearchRequest SearchRequest = new SearchRequest(BaseDN, Query, System.DirectoryServices.Protocols.SearchScope.Subtree, PropertiesToLoad.ToArray());
 				// The server stops returning entries at this many. With the default of 500, a
 				// larger match may fail the request and come back with Status false.
 				SearchRequest.SizeLimit = Limit;
@@ -114,60 +109,58 @@ namespace GartaDor
 				foreach (SearchResultEntry ADResult in SearchResults)
 				{
 					// Create an empty variable to store result
-					var ADProperty = new FGGeneral.LDAPResult();
-					ADProperty.Path = ADResult.DistinguishedName.ToString();
-					ADProperty.LDAPProperties = new List<FGGeneral.LDAPProperty>();
+					var ADEntry = new FGGeneral.LDAPResult();
+					ADEntry.Path = ADResult.DistinguishedName;
+					ADEntry.LDAPProperties = new List<FGGeneral.LDAPProperty>();
 
 					foreach (DirectoryAttribute attribute in ADResult.Attributes.Values)
 					{
 						// Create new object to store the Properties of the AD Object       
 
-						var ADPropertyValue = new FGGeneral.LDAPProperty();
-						ADPropertyValue.PropertyName = attribute.Name.ToString();
-						ADPropertyValue.Values = new List<FGGeneral.LDAPPropertyValue>();
+						var ADProperty = new FGGeneral.LDAPProperty();
+						ADProperty.PropertyName = attribute.Name;
+						ADProperty.Values = new List<FGGeneral.LDAPPropertyValue>();
 
-						int valuesCount = 0;
 						// Count minus one gives the last index, so an attribute with no values
 						// yields -1 and the loop below never runs.
-						valuesCount = checked(attribute.Count - 1);
+						int valuesCount = checked(attribute.Count - 1);
 
 						for (int i = 0; i <= valuesCount; i = checked(i + 1))
 						{
 
-							var ValueProperty = new FGGeneral.LDAPPropertyValue();
-							ValueProperty.Value = attribute[i];
+							var PropertyValue = new FGGeneral.LDAPPropertyValue();
+							PropertyValue.Value = attribute[i];
 							// The type is recorded per value because an attribute's values can
 							// come back as either string or byte[].
-							ValueProperty.PropertyType = attribute[i].GetType().ToString();
+							PropertyValue.PropertyType = attribute[i].GetType().ToString();
 
-							ADPropertyValue.Values.Add(ValueProperty);
+							ADProperty.Values.Add(PropertyValue);
 						}
 
-						ADProperty.LDAPProperties.Add(ADPropertyValue);
+						ADEntry.LDAPProperties.Add(ADProperty);
 					}
 
-					LDAPResults.Add(ADProperty);
+					LDAPResults.Add(ADEntry);
 				}
 
 				Stopwatch.Stop();
 				ts = Stopwatch.Elapsed;
 				// Elapsed covers the whole span from just before the connection was built to the
 				// last entry processed, not just the search. For example, 12.6 ms rounds to 13.
-				long r = checked((long)Math.Round(ts.TotalMilliseconds));
+				long ResponseTime = checked((long)Math.Round(ts.TotalMilliseconds));
 
 				LDAPResponse.Status = true;
 				LDAPResponse.Results = LDAPResults;
 				LDAPResponse.StatusText = "Returned " + Conversions.ToString(LDAPResults.Count) + " records";
 				// The checked cast throws past int.MaxValue milliseconds (about 24.8 days), which
 				// the catch turns into a failed response.
-				LDAPResponse.ResponseTime = checked((int)r);
+				LDAPResponse.ResponseTime = checked((int)ResponseTime);
 
 				return LDAPResponse;
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				System.Exception _Exception = ex;
 				System.Diagnostics.Debug.WriteLine("");
 
 				// StatusText stays unset on failure, so callers must test Status rather than parse
@@ -207,7 +200,6 @@ namespace GartaDor
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				System.Exception _Exception = ex;
 				VerifyCertificateRet = false;
 				ProjectData.ClearProjectError();
 			}
@@ -336,9 +328,8 @@ namespace GartaDor
 
 				if (!(PropertiesToLoad is null))
 				{
-					var _with6 = directorySearcher;
-					foreach (var right in PropertiesToLoad)
-						_with6.PropertiesToLoad.Add(right);
+					foreach (var property in PropertiesToLoad)
+						directorySearcher.PropertiesToLoad.Add(property);
 				}
 
 				// Setting a page size makes FindAll page through results instead of stopping at
@@ -402,13 +393,12 @@ namespace GartaDor
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				System.Exception _Exception = ex;
-				Console.WriteLine("Error in LDAPTest " + _Exception.Message);
+				Console.WriteLine("Error in LDAPTest " + ex.Message);
 				Console.WriteLine("Failed to connect to " + Hostname);
 
 				LDAPResponse.Status = false;
 				// Unlike LDAPQuery, the failure message is returned to the caller in StatusText.
-				LDAPResponse.StatusText = _Exception.Message.ToString();
+				LDAPResponse.StatusText = ex.Message;
 
 				ProjectData.ClearProjectError();
 
@@ -472,9 +462,8 @@ namespace GartaDor
 
 				if (!(PropertiesToLoad is null))
 				{
-					var _with6 = directorySearcher;
-					foreach (var right in PropertiesToLoad)
-						_with6.PropertiesToLoad.Add(right);
+					foreach (var property in PropertiesToLoad)
+						directorySearcher.PropertiesToLoad.Add(property);
 				}
 
 				directorySearcher.PageSize = 1000;
@@ -532,12 +521,11 @@ namespace GartaDor
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				System.Exception _Exception = ex;
-				Console.WriteLine("Error in LDAPTest " + _Exception.Message);
+				Console.WriteLine("Error in LDAPTest " + ex.Message);
 				Console.WriteLine("Failed to connect to " + Hostname);
 
 				LDAPResponse.Status = false;
-				LDAPResponse.StatusText = _Exception.Message.ToString();
+				LDAPResponse.StatusText = ex.Message;
 
 				ProjectData.ClearProjectError();
 
