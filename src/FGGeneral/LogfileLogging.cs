@@ -259,12 +259,7 @@ public class LogfileLogging
 			{
 				if (LogFileCollection.ContainsKey(Device))
 				{
-					// The new object created here is replaced straight away by the stored
-					// instance.
-					FGGeneral.FileLogProperties LogFilePropObj = new FGGeneral.FileLogProperties(); 
-					LogFilePropObj = (FGGeneral.FileLogProperties)(LogFileCollection[Device]);
-					
-					return LogFilePropObj;
+					return (FGGeneral.FileLogProperties)(LogFileCollection[Device]);
 				}
 				else
 				{
@@ -289,7 +284,7 @@ public class LogfileLogging
 			}
 			catch (Exception ex)
 			{
-				System.Diagnostics.Debug.WriteLine("Error in InitDBQueuePerformanceCounter " + ex.Message.ToString());
+				System.Diagnostics.Debug.WriteLine("Error in InitDBQueuePerformanceCounter " + ex.Message);
 			}
 
 		}
@@ -329,10 +324,8 @@ public class LogfileLogging
 			}
 			catch (Exception ex)
 			{
-				string tempVar = "Error when adding to Queue " + ex.Message;
-				System.Diagnostics.Debug.WriteLine(tempVar);
-				string tempVar2 = "PutToLogQueue " + mLogString + " " + ex.Message;
-				DebugLogFileEventLog.WriteEntry(tempVar2, System.Diagnostics.EventLogEntryType.Error);
+				System.Diagnostics.Debug.WriteLine("Error when adding to Queue " + ex.Message);
+				DebugLogFileEventLog.WriteEntry("PutToLogQueue " + mLogString + " " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
 			}
 
 		}
@@ -442,8 +435,7 @@ public class LogfileLogging
 						lock (LogQueue.SyncRoot)
 						{
 							int ctr = 1;
-							int loopTo = qCount;
-							for (ctr = 1; ctr <= loopTo; ctr++)
+							for (ctr = 1; ctr <= qCount; ctr++)
 							{
 								//Queue has been emptied, so we leave the loop and wat untill next time
 								if (LogQueue.Count > 0)
@@ -584,8 +576,7 @@ public class LogfileLogging
 						}
 
 						//This point write all logs to disk in logfilequeue
-						int loopTo1 = qCount;
-						for (ctr = 1; ctr <= loopTo1; ctr++)
+						for (ctr = 1; ctr <= qCount; ctr++)
 						{
 							//Get the next file in the queue, this file can be empty if we loop fast enough
 							if (LogDataFileQueue.Count > 0)
@@ -793,7 +784,7 @@ public class LogfileLogging
 						{
 							//Take the next file from the archive queue
 							ArchivingFileQueue = new Queue();
-							ArchivingFileQueue.Enqueue(RuntimeHelpers.GetObjectValue(ArchiveQueue.Dequeue()));
+							ArchivingFileQueue.Enqueue(ArchiveQueue.Dequeue());
 							ArchiveFileQueueCount = ArchivingFileQueue.Count;
 						}
 					}
@@ -804,8 +795,7 @@ public class LogfileLogging
 					if (ArchiveFileQueueCount > 0)
 					{
 
-						int loopTo2 = ArchiveFileQueueCount;
-						for (int ctr = 1; ctr <= loopTo2; ctr++)
+						for (int ctr = 1; ctr <= ArchiveFileQueueCount; ctr++)
 						{
 							//Get the next file in the queue, this file can be empty if we loop fast enough
 							if (ArchivingFileQueue.Count > 0)
@@ -1071,8 +1061,7 @@ public class LogfileLogging
 				if (System.IO.File.Exists(FilePath))
 				{
 					int buffer = 8096;
-					string s = FilePath;
-					Console.WriteLine(s);
+					Console.WriteLine(FilePath);
 //Zip exist? delete it and create new one
 					if (System.IO.File.Exists(ZipPath + ".zip"))
 					{
@@ -1089,7 +1078,7 @@ public class LogfileLogging
 						// when an exception leaves this block part-way through.
 						using ICSharpCode.SharpZipLib.Zip.ZipOutputStream oZipOutputStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(System.IO.File.Create(ZipPath + ".zip"));
 						oZipOutputStream.SetLevel(5);
-						using (System.IO.FileStream oFileStream = System.IO.File.OpenRead(s))
+						using (System.IO.FileStream oFileStream = System.IO.File.OpenRead(FilePath))
 						{
 							byte[] MyByteArray;
 							//The buffer is the size of the file, at most the buffer size
@@ -1108,7 +1097,7 @@ public class LogfileLogging
 								oZipOutputStream.Write(MyByteArray, 0, bytesRead);
 							} while (!(bytesRead <= 0));
 
-							Console.WriteLine("Adding file : to zip " + s);
+							Console.WriteLine("Adding file : to zip " + FilePath);
 							oZipOutputStream.Finish();
 
 
@@ -1182,10 +1171,7 @@ public class LogfileLogging
 
 				md5CryptRead.ComputeHash(System.IO.File.ReadAllBytes(Filename));
 
-				string MD5hex = "";
-				MD5hex = BitConverter.ToString(md5CryptRead.Hash).Replace("-", "").ToLower();
-
-				return MD5hex;
+				return BitConverter.ToString(md5CryptRead.Hash).Replace("-", "").ToLower();
 
 			}
 			catch (Exception ex)
@@ -1207,9 +1193,7 @@ public class LogfileLogging
 				System.Security.Cryptography.SHA256 sha256 = new System.Security.Cryptography.SHA256Managed();
 				sha256.ComputeHash(FileCheck);
 				FileCheck.Close();
-				string hashstr = "";
-				hashstr = Convert.ToBase64String(sha256.Hash);
-				return hashstr;
+				return Convert.ToBase64String(sha256.Hash);
 			}
 			catch (Exception ex)
 			{
