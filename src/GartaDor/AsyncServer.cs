@@ -127,7 +127,7 @@ public class AsyncServer{
         }
         catch (Exception ex)
         {
-            AsyncServerError?.Invoke("StopSyslogServer", ex.Message.ToString());
+            AsyncServerError?.Invoke("StopSyslogServer", ex.Message);
             // A failure while stopping still counts as stopped, because the socket reference is
             // cleared regardless.
             return true;
@@ -220,27 +220,23 @@ public class AsyncServer{
     {
         try
         {
-            int temp1;
-            int temp2;
+            int workerThreads;
+            int completionPortThreads;
 
             // Only reports thread-pool exhaustion; the datagram is still processed.
-            ThreadPool.GetAvailableThreads(out temp1, out temp2);
-            if (temp1 == 0)
+            ThreadPool.GetAvailableThreads(out workerThreads, out completionPortThreads);
+            if (workerThreads == 0)
             {
                 AsyncServerError?.Invoke("AcceptCallback", "No more space in threadpool");
             }
-            var SyslogByteCount = 0;
             EndPoint remote = _RemoteEndpoint;
             // EndReceiveFrom fills the sender's address into remote; the allow check on the next
             // lines depends on this value, not on the placeholder set at start.
-            SyslogByteCount = _ServerSocket.EndReceiveFrom(Result, ref remote);
+            var SyslogByteCount = _ServerSocket.EndReceiveFrom(Result, ref remote);
             _RemoteEndpoint = (IPEndPoint)remote;
             // A sender passes if its own address is listed, or if IPAddress.Any is listed, which
             // admits every sender.
-            var di = Startup.AllowedIP.Contains(_RemoteEndpoint.Address) || Startup.AllowedIP.Contains(IPAddress.Any);
-
-
-            if (di)
+            if (Startup.AllowedIP.Contains(_RemoteEndpoint.Address) || Startup.AllowedIP.Contains(IPAddress.Any))
             {
                 UpdateSyslogCount();
                 // Counted in Int64, and TotalByteCounts reads it as Int64.
@@ -250,8 +246,7 @@ public class AsyncServer{
                 // trailing zero byte after the received data.
                 byte[] tempBuffer = new byte[SyslogByteCount + 1];
                 Array.Copy(_Buffer, tempBuffer, SyslogByteCount);
-                var t = DateTime.Now;
-                SyslogReceived?.Invoke(new SyslogPacket(t, _RemoteEndpoint.Address.ToString(), tempBuffer, true));
+                SyslogReceived?.Invoke(new SyslogPacket(DateTime.Now, _RemoteEndpoint.Address.ToString(), tempBuffer, true));
             }
             else
             {

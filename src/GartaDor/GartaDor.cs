@@ -52,7 +52,7 @@ namespace GartaDor
             }
             catch (Exception e)
             {
-                EventLog.WriteEntry("GartaDor", "OnStart Error " + e.Message.ToString(), EventLogEntryType.Error, 101);
+                EventLog.WriteEntry("GartaDor", "OnStart Error " + e.Message, EventLogEntryType.Error, 101);
             }
 
         }
@@ -94,7 +94,7 @@ namespace GartaDor
                     if ((System.Environment.GetCommandLineArgs().Count() > 1))
                     {
                         // Only the first argument is read; any further arguments are ignored.
-                        String cmdType = System.Environment.GetCommandLineArgs()[1].ToString();
+                        String cmdType = System.Environment.GetCommandLineArgs()[1];
                         switch (Strings.LCase(cmdType))
                         {
                             case "-i":
@@ -154,7 +154,7 @@ namespace GartaDor
             {
                 // Event id 102 marks failures in Main; OnStart uses 101, and uninstall uses 301
                 // and 302.
-                EventLog.WriteEntry("GartaDor", "Error in Main " + e.Message.ToString(), EventLogEntryType.Error, 102);
+                EventLog.WriteEntry("GartaDor", "Error in Main " + e.Message, EventLogEntryType.Error, 102);
             }
 
         }
@@ -252,7 +252,7 @@ namespace GartaDor
                     }
                     catch (Exception e)
                     {
-                        EventLog.WriteEntry("GartaDor", "Uninstall Services Failed " + e.Message.ToString(), EventLogEntryType.Error, 301);
+                        EventLog.WriteEntry("GartaDor", "Uninstall Services Failed " + e.Message, EventLogEntryType.Error, 301);
 
                         throw;
                     }
@@ -260,7 +260,7 @@ namespace GartaDor
             }
             catch (Exception e)
             {
-                EventLog.WriteEntry("GartaDor", "Uninstall Services Failed - Main" + e.Message.ToString(), EventLogEntryType.Error, 302);
+                EventLog.WriteEntry("GartaDor", "Uninstall Services Failed - Main" + e.Message, EventLogEntryType.Error, 302);
 
                 throw new System.ArgumentException("Exception Occured in UninstallService");
             }

@@ -46,13 +46,12 @@ namespace GartaDor
             }
             catch (Exception ex)
             {
-                Debug.WriteLine("Error in New " + ex.Message.ToString());
+                Debug.WriteLine("Error in New " + ex.Message);
             }
         }
 
         public object getDatabaseInfo()
         {
-            object info = null;
             try
             {
                 BsonDocument cmdBuildInfo = new BsonDocument("buildinfo", 1);
@@ -60,12 +59,11 @@ namespace GartaDor
             catch (Exception)
             {
             }
-            return info;
+            return null;
         }
 
         public object Query(string CollectionName)
         {
-            object b = null;
             try
             {
                 if (_MongoClient != null)
@@ -78,7 +76,7 @@ namespace GartaDor
             catch (Exception)
             {
             }
-            return b;
+            return null;
         }
 
         /// <summary>
@@ -87,7 +85,6 @@ namespace GartaDor
         /// </summary>
         public object InsertSyslog(SyslogPacket Syslog)
         {
-            object b = null;
             try
             {
                 if (_syslogCollection != null)
@@ -124,7 +121,7 @@ namespace GartaDor
                 Debug.WriteLine("");
             }
 
-            return b;
+            return null;
         }
 
         /// <summary>
@@ -145,11 +142,10 @@ namespace GartaDor
                     EventDoc.Add("Date", Syslog.Date);
                     EventDoc.Add("UTC", mdSyslogFunctions.DateTimeToUtc(DateTime.Now));
 
-                    int inx;
                     // Everything before the first "Protocol" is dropped so the header in front of
                     // the pairs is not read as a field. If "Protocol" is absent, IndexOf gives -1
                     // and Remove throws. The catch then leaves the result null.
-                    inx = inEvent.IndexOf("Protocol");
+                    int inx = inEvent.IndexOf("Protocol");
                     inEvent = inEvent.Remove(0, inx);
                     // Pairs are separated by a comma and a space. A value that itself contains ",
                     // " is cut at that point, and the rest becomes a separate entry that usually

@@ -136,9 +136,7 @@ namespace GartaDor
                 // then returns null.
                 if ((MTUSize > 0))
                 {
-                    byte[] data = new byte[MTUSize + 1];
-                    Char m_Char = 'f';
-                    data = System.Text.Encoding.ASCII.GetBytes(new String(m_Char, MTUSize));
+                    byte[] data = System.Text.Encoding.ASCII.GetBytes(new String('f', MTUSize));
                     // Wall-clock time is measured around Send. It is the RTT reported for
                     // timed-out or TTL-expired replies, whose own RoundtripTime is zero.
                     m_Stopwatch.Reset();
@@ -148,9 +146,7 @@ namespace GartaDor
                 }
                 else
                 {
-                    byte[] data = new byte[33];
-                    Char m_Char = 'f';
-                    data = System.Text.Encoding.ASCII.GetBytes(new String(m_Char, 32));
+                    byte[] data = System.Text.Encoding.ASCII.GetBytes(new String('f', 32));
                     m_Stopwatch.Reset();
                     m_Stopwatch.Start();
                     m_PingReply = m_Ping.Send(IPAddress, Timeout, data, m_PingOptions);
@@ -168,7 +164,7 @@ namespace GartaDor
                 else if (((m_PingReply.Status == System.Net.NetworkInformation.IPStatus.TimedOut) | (m_PingReply.Status == System.Net.NetworkInformation.IPStatus.TtlExpired)))
                 {
                     m_PingReplyStatus.Status = false;
-                    m_PingReplyStatus.RTT = (long)m_Stopwatch.ElapsedMilliseconds;
+                    m_PingReplyStatus.RTT = m_Stopwatch.ElapsedMilliseconds;
                     // When the reply has no options, the TTL that was sent is reported instead.
                     if ((m_PingReply.Options == null) == false)
                     {
@@ -346,7 +342,7 @@ namespace GartaDor
                     macAddress = macAddress.Replace("-", ":");
                     m_PingReplyStatus.MacAddress = macAddress;
                     m_PingReplyStatus.Status = true;
-                    m_PingReplyStatus.RTT = (long)m_Stopwatch.ElapsedMilliseconds;
+                    m_PingReplyStatus.RTT = m_Stopwatch.ElapsedMilliseconds;
                     return m_PingReplyStatus;
                 }
                 else

@@ -225,14 +225,14 @@ namespace GartaDor
                                     {
                                         if (!Directory.Exists(mddefaults.AgentConfiguration.LogPath + "\\" + SyslogData.IPAddress)) Directory.CreateDirectory(mddefaults.AgentConfiguration.LogPath + "\\" + SyslogData.IPAddress);
 
-                                        LogFileQueueData cj = new LogFileQueueData();
-                                        cj.LogFilePath = mddefaults.AgentConfiguration.LogPath + "\\" + SyslogData.IPAddress;
-                                        cj.LogfileName = SyslogData.Date.ToShortDateString().Replace("-", "").Replace("/", "") + ".log";
-                                        cj.LogDate = DateAndTime.Now.ToString();
-                                        cj.EventData = Strings.Trim(SyslogData.ToString());
-                                        cj.FileType = LogFileType.SYSLOG;
-                                        cj.Device = SyslogData.IPAddress;
-                                        Logger.PutToLogQueue(cj);
+                                        LogFileQueueData queueData = new LogFileQueueData();
+                                        queueData.LogFilePath = mddefaults.AgentConfiguration.LogPath + "\\" + SyslogData.IPAddress;
+                                        queueData.LogfileName = SyslogData.Date.ToShortDateString().Replace("-", "").Replace("/", "") + ".log";
+                                        queueData.LogDate = DateAndTime.Now.ToString();
+                                        queueData.EventData = Strings.Trim(SyslogData.ToString());
+                                        queueData.FileType = LogFileType.SYSLOG;
+                                        queueData.Device = SyslogData.IPAddress;
+                                        Logger.PutToLogQueue(queueData);
                                     }
                                 }
 
@@ -245,7 +245,7 @@ namespace GartaDor
             }
             catch (Exception ex)
             {
-                mddefaults.DebugEventlog.WriteEntry("Error in SyslogReceived " + ex.Message.ToString(), EventLogEntryType.Error, 504);
+                mddefaults.DebugEventlog.WriteEntry("Error in SyslogReceived " + ex.Message, EventLogEntryType.Error, 504);
                 Debug.WriteLine("");
             }
         }
@@ -280,8 +280,7 @@ namespace GartaDor
                 {
                     using (FileStream fs = new FileStream(AgentPath + "\\networkagent.conf", FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
                     {
-                        FGGeneral.NetworkAgentConfigurationClass Config = (FGGeneral.NetworkAgentConfigurationClass)xs.Deserialize(fs);
-                        mddefaults.AgentConfiguration = Config;
+                        mddefaults.AgentConfiguration = (FGGeneral.NetworkAgentConfigurationClass)xs.Deserialize(fs);
                     }
                     return true;
                 }
@@ -351,7 +350,7 @@ namespace GartaDor
             }
             catch (Exception ex)
             {
-                mddefaults.DebugEventlog.WriteEntry("Error in SaveSNMPWalk " + ex.Message.ToString(), EventLogEntryType.Error, 503);
+                mddefaults.DebugEventlog.WriteEntry("Error in SaveSNMPWalk " + ex.Message, EventLogEntryType.Error, 503);
                 return false;
             }
         }
