@@ -135,7 +135,7 @@ namespace NSSnmpInfo
 
                 // All queued columns go in one request, so the device accepts or rejects them
                 // together.
-                snmpData = SNMPSetArray(ipaddress, writecommunity, Version, (ArrayList)snmpValues);
+                snmpData = SNMPSetArray(ipaddress, writecommunity, Version, snmpValues);
                 if (snmpData.Status)
                 {
                     // Activation happens only after the column set succeeded. If it fails, the row
