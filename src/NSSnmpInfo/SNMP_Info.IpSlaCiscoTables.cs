@@ -352,15 +352,11 @@ namespace NSSnmpInfo
             catch (Exception exc)
             {
                 Debug.WriteLine("Error in readLatestIPSLA_MonitorValue " + exc.Message);
-                // snmpData refers to the same object as retVal. Setting snmpData to null
-                // afterwards does not clear retVal, which is what is returned.
-                var snmpData = retVal;
-                snmpData.DataType = "integer";
-                snmpData.OID = "1.3.6.1.4.1.9.9.42.1.2.10.1.1." + MonitorIndex;
-                snmpData.Status = false;
-                snmpData.StatusText = exc.Message;
-                snmpData.Value = null;
-                snmpData = null;
+                retVal.DataType = "integer";
+                retVal.OID = "1.3.6.1.4.1.9.9.42.1.2.10.1.1." + MonitorIndex;
+                retVal.Status = false;
+                retVal.StatusText = exc.Message;
+                retVal.Value = null;
                 functionReturnValue = retVal;
             }
 
