@@ -72,25 +72,37 @@ namespace System.DirectoryServices.Protocols
 		public void Bind()
 		{
 			mConnection.SecureSocketLayer = SessionOptions.SecureSocketLayer;
-			var connect = Task.Run(() =>
+			string user = string.IsNullOrEmpty(mCredential.Domain) ? mCredential.UserName : mCredential.Domain + "\\" + mCredential.UserName;
+			Within(() =>
 			{
 				Verifying.Value = SessionOptions.VerifyServerCertificate == null ? null : this;
 				mConnection.Connect(mIdentifier.Server, mIdentifier.Port);
+				mConnection.Bind(SessionOptions.ProtocolVersion, user, mCredential.Password);
 			});
-			if (!connect.Wait(Timeout == TimeSpan.Zero ? TimeSpan.FromMilliseconds(-1) : Timeout))
-			{
-				throw new TimeoutException("LDAP server " + mIdentifier.Server + ":" + mIdentifier.Port + " did not answer in time");
-			}
-			string user = string.IsNullOrEmpty(mCredential.Domain) ? mCredential.UserName : mCredential.Domain + "\\" + mCredential.UserName;
-			var cons = new Nov.LdapConstraints();
-			cons.TimeLimit = (int)Timeout.TotalMilliseconds;
-			mConnection.Bind(SessionOptions.ProtocolVersion, user, mCredential.Password, cons);
 		}
 
 		public SearchResponse SendRequest(SearchRequest request)
 		{
+			SearchResponse response = null;
+			Within(() => response = Search(request));
+			return response;
+		}
+
+		// Runs a request and gives up after Timeout (none when zero). Novell's own TimeLimit can't keep it: its reply
+		// timer counts the limit in ticks in 32 bits, and past 214,748 ms its thread throws. Dispose ends a request
+		// given up on.
+		private void Within(Action request)
+		{
+			var task = Task.Run(request);
+			if (!task.Wait(Timeout == TimeSpan.Zero ? -1 : (int)Math.Min(Timeout.TotalMilliseconds, int.MaxValue)))
+			{
+				throw new TimeoutException("LDAP server " + mIdentifier.Server + ":" + mIdentifier.Port + " did not answer in time");
+			}
+		}
+
+		private SearchResponse Search(SearchRequest request)
+		{
 			var cons = new Nov.LdapSearchConstraints();
-			cons.TimeLimit = (int)Timeout.TotalMilliseconds;
 			cons.MaxResults = request.SizeLimit;
 			var results = mConnection.Search(request.DistinguishedName, (int)request.Scope, request.Filter, request.Attributes, false, cons);
 			var response = new SearchResponse();

@@ -71,6 +71,16 @@ namespace GartaDor.Tests
             var cn = r.Results.Single(e => e.Path == "uid=bmueller," + People).LDAPProperties.Single().Values.Single();
             Assert.Equal("System.String", cn.PropertyType);
             Assert.Equal("Bernd Müller", cn.Value);
+
+            // Whole seconds past 214 are more milliseconds than Novell's reply timer can count: the exception of its
+            // thread would end the agent, which the test host outlives.
+            var thrown = new List<object>();
+            UnhandledExceptionEventHandler onThrown = (sender, e) => thrown.Add(e.ExceptionObject);
+            AppDomain.CurrentDomain.UnhandledException += onThrown;
+            var longTimeout = Query(Cred(Port, "agentpw"), 300);
+            AppDomain.CurrentDomain.UnhandledException -= onThrown;
+            Assert.Equal("Returned 3 records", longTimeout.StatusText);
+            Assert.DoesNotContain(thrown, e => e is ArgumentOutOfRangeException);
         }
 
         [Fact]
