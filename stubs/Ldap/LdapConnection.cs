@@ -124,7 +124,15 @@ namespace System.DirectoryServices.Protocols
 		{
 			if (mConnection.Connected)
 			{
-				mConnection.Disconnect();
+				try
+				{
+					mConnection.Disconnect();
+				}
+				catch (NullReferenceException)
+				{
+					// Novell's shutdown reads its reader thread's field twice, and a reader that stops in between (the
+					// server closing after the unbind) leaves it null; that reader has shut the connection itself.
+				}
 			}
 		}
 	}
