@@ -48,6 +48,7 @@ namespace System.DirectoryServices.Protocols
 		private LdapDirectoryIdentifier mIdentifier;
 		private NetworkCredential mCredential;
 		private Nov.LdapConnection mConnection = new Nov.LdapConnection();
+		private bool mGivenUp;
 		private static readonly AsyncLocal<LdapConnection> Verifying = new AsyncLocal<LdapConnection>();
 
 		public DirectoryIdentifier Directory => mIdentifier;
@@ -96,6 +97,7 @@ namespace System.DirectoryServices.Protocols
 			var task = Task.Run(request);
 			if (!task.Wait(Timeout == TimeSpan.Zero ? -1 : (int)Math.Min(Timeout.TotalMilliseconds, int.MaxValue)))
 			{
+				mGivenUp = true;
 				throw new TimeoutException("LDAP server " + mIdentifier.Server + ":" + mIdentifier.Port + " did not answer in time");
 			}
 		}
@@ -120,9 +122,16 @@ namespace System.DirectoryServices.Protocols
 			return response;
 		}
 
+		// Ends with an unbind a connection whose requests came to an end: the server then closes it, and Novell's
+		// reader thread shuts it itself. Novell's Disconnect closes the stream under that reader, whose next read
+		// throws where nothing catches it; it is kept for a request given up on, which no server reply would end.
 		public void Dispose()
 		{
-			if (mConnection.Connected)
+			if (mConnection.Connected && !mGivenUp)
+			{
+				mConnection.SendRequest(new Nov.LdapUnbindRequest(null), null);
+			}
+			else if (mConnection.Connected)
 			{
 				try
 				{

@@ -78,9 +78,13 @@ namespace GartaDor.Tests
             UnhandledExceptionEventHandler onThrown = (sender, e) => thrown.Add(e.ExceptionObject);
             AppDomain.CurrentDomain.UnhandledException += onThrown;
             var longTimeout = Query(Cred(Port, "agentpw"), 300);
+            // Queries in a row: closing each connection must not race Novell's reader thread, whose read of a closed
+            // stream would end the agent too.
+            var inARow = Enumerable.Range(0, 3000).Select(i => Query(Cred(Port, "agentpw")).StatusText).ToList();
             AppDomain.CurrentDomain.UnhandledException -= onThrown;
             Assert.Equal("Returned 3 records", longTimeout.StatusText);
-            Assert.DoesNotContain(thrown, e => e is ArgumentOutOfRangeException);
+            Assert.All(inARow, text => Assert.Equal("Returned 3 records", text));
+            Assert.DoesNotContain(thrown, e => e is ArgumentOutOfRangeException || e is ObjectDisposedException);
         }
 
         [Fact]
